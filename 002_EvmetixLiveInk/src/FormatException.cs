@@ -1,0 +1,7 @@
+namespace Evmetix.Live.Ink {
+    public class FormatException : InkException {
+        public FormatException( string message )
+            : base( message ) {
+        }
+    }
+}

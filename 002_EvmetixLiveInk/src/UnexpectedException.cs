@@ -1,0 +1,5 @@
+namespace Evmetix.Live.Ink {
+    public class UnexpectedException : InkException {
+        public UnexpectedException( string message ) : base( message ) { }
+    }
+}

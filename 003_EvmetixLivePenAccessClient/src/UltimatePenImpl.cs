@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.IO;
+using Evmetix.Live.PenAccess.Common;
+ 
+namespace Evmetix.Live.PenAccess.Client
+{
+    internal class UltimatePenImpl :
+        IPen, IPenStrokes, IPenMemory, IPenProperties, IPenUpgradeable, ILowLevelPen, IPenMaintenance, IErrorPen, IProgressCallback,
+        IPenHardwareLocation, IPenConnection, IPenEncryption, IPenPGMode, IPenStreaming, IPenStreamWithFeature, IPenNotifications, IPenAudio,
+        IPenStrokesSync, IPenSessions, IPenPatternLicense, IPenArchiveInfo
+    {
+        private static PropertyID[] _supportedProperies = 
+            new PropertyID[] {
+                PropertyID.AutoPowerOffTimeOut,
+                PropertyID.BluetoothName,
+                PropertyID.BluetoothPIN,
+                PropertyID.FaceUp,
+                PropertyID.HIDMode,
+                PropertyID.IRPort,
+                PropertyID.LogLevel,
+                PropertyID.MinPenDown,
+                PropertyID.MinHoverTime,
+                PropertyID.MemoryFull,
+                PropertyID.RealTimeClock,
+                PropertyID.StrokesInRam,
+                PropertyID.MemoryWarningThreshold,
+                PropertyID.ButtonConfiguration,
+                PropertyID.ButtonOffsets,
+                PropertyID.PenBluetoothEnabledProfiles,
+                PropertyID.HIDModeSupportedReports,
+                PropertyID.HIDModeReports,
+                PropertyID.StrokesUsingCryptoEngine
+            };
+
+        private IPenImpl _iPenImpl;
+        private IPenMemoryImpl _iPenMemoryImpl;
+        private IPenPropertiesImpl _iPenPropertiesImpl;
+        private IPenUpgradeableImpl _iPenUpgradeableImpl;
+        private ILowLevelPenImpl _iLowLevelPenImpl;
+        private IPenMaintenanceImpl _iPenMaintenanceImpl;
+        private IErrorPenImpl _ierrorPenImpl;
+        private IPenStrokesImpl _iPenStrokesImpl;
+        private IPenHardwareLocationImpl _iPenHardwareLocationImpl;
+        private IPenConnectionImpl _iPenConnectionImpl;
+        private IPenEncryptionImpl _iPenEncryptionImpl;
+        private IPenPGModeImpl _iPenPGModeImpl;
+        private IPenStreaming _iPenStreamingImpl;
+        private IPenStreamWithFeature _iPenStreamWithFeatureImpl;
+        private IPenNotificationsImpl _iPenNotificationsImpl;
+        private IPenAudioImpl _iPenAudioImpl;
+        private IPenStrokesSyncImpl _iPenStrokesSyncImpl;
+        private IPenSessionsImpl _iPenSessionsImpl;
+        private IPenPatternLicenseImpl _iPenPatternLicenseImpl;
+        private IPenArchiveInfoImpl _iPenArchiveInfoImpl;
+
+        public UltimatePenImpl(IPenIdentity identity)
+        {
+            InitializeImplementations(identity);
+        }
+
+       //Begin - PenAccessApi Interface
+
+        public event ApiProgressDelegate Progress;
+
+        //IPenInterface
+
+        public IPenMemory PenMemory {get{return _iPenImpl.PenMemory;}}
+        public IPenAutoPower PenAutoPower {get {return _iPenImpl.PenAutoPower;}}
+        public IPenBluetooth PenBluetooth {get {return _iPenImpl.PenBluetooth;}}
+        public IPenEncryption PenEncryption {get {return _iPenImpl.PenEncryption;}}
+        public IPenMaintenance PenMaintenance {get {return _iPenImpl.PenMaintenance;}}
+        public IPenStrokesPages PenStrokesPages {get {return _iPenImpl.PenStrokesPages;}}
+        public IPenProperties PenProperties { get { return _iPenImpl.PenProperties; } }
+        public IPenSecurity PenSecurity { get { return _iPenImpl.PenSecurity; } }
+        public IPenUpgradeable PenUpgradeable { get { return _iPenImpl.PenUpgradeable; } }
+        public IPenStrokes PenStrokes { get { return _iPenImpl.PenStrokes; } }
+        public IPenHardwareLocation PenHardwareLocation { get { return _iPenImpl.PenHardwareLocation; } }
+        public IErrorPen ErrorPen { get { return _iPenImpl.ErrorPen; } }
+        public IPenConnection PenConnection { get { return _iPenImpl.PenConnection; } }
+        public IPenButtonConfiguration PenButtonConfiguration { get { return _iPenImpl.PenButtonConfiguration; } }
+        public IScreenCalibrationData ScreenCalibrationData { get { return _iPenImpl.ScreenCalibrationData; } }
+        public IPenPairing PenPairing { get { return _iPenImpl.PenPairing; } }
+        public IPenHidMode PenHidMode { get { return _iPenImpl.PenHidMode; } }
+        public IPenStreaming PenStreaming { get { return _iPenImpl.PenStreaming; } }
+        public IPenNotifications PenNotifications { get { return _iPenImpl.PenNotifications; } }
+        public IPenAudio PenAudio { get { return _iPenImpl.PenAudio; } }
+        public IPenStrokesSync PenStrokesSync { get { return _iPenImpl.PenStrokesSync; } }
+        public IPenSessions PenSessions { get { return _iPenImpl.PenSessions; } }
+        
+        //IProgress
+
+        public void PenProgressing(int progressPercents) 
+        {
+            EventSynchronizer.SendProgressEvent(() =>
+                                                    {
+                                                        if (Progress != null)
+                                                        {
+                                                            Progress(this, progressPercents);
+                                                        }
+                                                    });
+        }
+
+        public String GetId() { return _iPenImpl.GetId(); }
+        public override string ToString()
+        {
+            return GetId();
+        }
+        public PenType GetPenType() { return _iPenImpl.GetPenType(); }
+        public int GetBatteryStatus() { return _iPenImpl.GetBatteryStatus(); }
+        public long GetVID() { return _iPenImpl.GetVID(); }
+        public long GetPID() { return _iPenImpl.GetPID(); }
+
+        public String GetFirmareVersion() { return _iPenImpl.GetFirmareVersion(); }
+
+        public ushort GetObjectVersion() { return _iPenImpl.GetObjectVersion(); }
+        
+        public Boolean IsEmulated() { return _iPenImpl.IsEmulated(); }
+
+        //IPenStrokes
+
+        public void GetStrokes(EndGetStrokes callback, Object customObject)
+        {
+            _iPenStrokesImpl.GetStrokes(callback, customObject);
+        }
+
+        public IPenData[] GetStrokes()
+        {
+           return _iPenStrokesImpl.GetStrokes();
+        }
+
+        public void RemoveStrokes()
+        {
+            _iPenStrokesImpl.RemoveStrokes();
+        }
+
+        //IPenMemory
+        public long GetTotalMemory() { return _iPenMemoryImpl.GetTotalMemory(); }
+
+        public long GetUsedMemory() { return _iPenMemoryImpl.GetUsedMemory(); }
+
+        //IPenProperties
+
+        public Object GetProperty(PropertyID propertyId) { return _iPenPropertiesImpl.GetProperty(propertyId); }
+        public void SetProperty(PropertyID propertyId, Object value) { _iPenPropertiesImpl.SetProperty(propertyId, value); }
+        public bool HasProperty(PropertyID propertyId) { return _iPenPropertiesImpl.HasProperty(propertyId); }
+        public PropertyID[] GetSupportedProperties() { return _iPenPropertiesImpl.GetSupportedProperties(); }
+
+        //IPenUpgradeable
+
+        public IPenUpgrader CreateUpgrader(byte[] firmwarePackage) { return _iPenUpgradeableImpl.CreateUpgrader(firmwarePackage); }
+        
+        //ILowLevelPen
+
+        public Stream Get(String id) { return _iLowLevelPenImpl.Get(id); }
+
+        public void Get(String id, EndGet callback, Object customObject) { _iLowLevelPenImpl.Get(id, callback, customObject); }
+
+        public void Set(String id, Stream data) { _iLowLevelPenImpl.Set(id, data); }
+
+        public void Set(String id, Stream data, EndSet callback, Object customObject) { _iLowLevelPenImpl.Set(id, data, callback, customObject); }
+
+        public void Remove(String id) { _iLowLevelPenImpl.Remove(id); }
+
+
+        //IPenMaintenance
+
+        public void FactoryReset() { _iPenMaintenanceImpl.FactoryReset(); }
+
+        public byte[][] GetPenLogs() { return _iPenMaintenanceImpl.GetPenLogs(); }
+
+        public void ClearMemory() { _iPenMaintenanceImpl.ClearMemory(); }
+        
+        //IErrorPen
+
+        public PEN_ERROR GetError() { return _ierrorPenImpl.GetError(); }
+        public ulong GetPenSpecificError() { return _ierrorPenImpl.GetPenSpecificError(); }
+        public PEN_ERROR Recover() { return _ierrorPenImpl.Recover(); }
+
+        //IPenHardwareLocation
+
+        public uint GetPort() { return _iPenHardwareLocationImpl.GetPort(); }
+        public uint GetHub() { return _iPenHardwareLocationImpl.GetHub(); }
+
+        //IPenConnection
+
+        public ConnectionType GetConnection() { return _iPenConnectionImpl.GetConnection(); }
+
+        //IPenEncryption
+        public void InstallCertificate(
+            CertificateInformation info, 
+            byte[] rsaExponentBuffer, 
+            byte[] rsaModulusBuffer, 
+            byte[] digitalSignature) { _iPenEncryptionImpl.InstallCertificate(info, rsaExponentBuffer, rsaModulusBuffer, digitalSignature); }
+
+        public void InstallCertificate(EvmetixEncryptionCertificate evmetixCertificate) { _iPenEncryptionImpl.InstallCertificate(evmetixCertificate); }
+
+        public CertificateInformation GetCertificateInfo() { return _iPenEncryptionImpl.GetCertificateInfo(); }
+
+        public void ClearCertificate() { _iPenEncryptionImpl.ClearCertificate(); }
+
+        public bool HasSigningKey() { return _iPenEncryptionImpl.HasSigningKey(); }
+
+        public void InstallSigningKey(RSAParameters key) { _iPenEncryptionImpl.InstallSigningKey(key); }
+
+        public void ClearSigningKey() { _iPenEncryptionImpl.ClearSigningKey(); }
+
+        public bool HasCertificateAuthenticator() { return _iPenEncryptionImpl.HasCertificateAuthenticator(); }
+
+        public void InstallCertificateAuthenticator(byte[] oldCertificateAuthenticator, byte[] newCertificateAuthenticator) { _iPenEncryptionImpl.InstallCertificateAuthenticator(oldCertificateAuthenticator, newCertificateAuthenticator); }
+
+#pragma warning disable 612, 618
+        public void InstallCertificateAuthenticator(CertificateAuthenticator oldCertificateAuthenticator, CertificateAuthenticator newCertificateAuthenticator) { _iPenEncryptionImpl.InstallCertificateAuthenticator(oldCertificateAuthenticator.BytesValue, newCertificateAuthenticator.BytesValue); }
+#pragma warning restore 612, 618
+
+        //IPenPGMode
+        public void EnablePGMode() { _iPenPGModeImpl.EnablePGMode(); }
+
+        //IPenStreaming
+        public void SetStreamingEnabled(bool enabled) { _iPenStreamingImpl.SetStreamingEnabled(enabled); }
+        public bool IsStreamingEnabled() { return _iPenStreamingImpl.IsStreamingEnabled(); }
+
+        //IPenStreamWithFeature
+        public void SetStreamFeaturesSettings(PenStreamWithFeatureInfo settings) { _iPenStreamWithFeatureImpl.SetStreamFeaturesSettings(settings); }
+        public void SetStreamFeaturesSettings(PenStreamWithFeatureInfo2 settings) { _iPenStreamWithFeatureImpl.SetStreamFeaturesSettings(settings); }
+
+        //IPenNotifications
+        public void SetNotificationsEnabled(bool enabled) { _iPenNotificationsImpl.SetNotificationsEnabled(enabled); }
+        public void SetNotificationsFilter(PenNotificationType type) { _iPenNotificationsImpl.SetNotificationsFilter(type); }
+
+        //IPenAudio
+        public void StartAudioRecording(String filename) { _iPenAudioImpl.StartAudioRecording(filename); }
+        public void StopAudioRecording() { _iPenAudioImpl.StopAudioRecording(); }
+        public bool IsAudioRecordingStarted() { return _iPenAudioImpl.IsAudioRecordingStarted(); }
+        public void StartAudioPlayback(String filename, uint offset) { _iPenAudioImpl.StartAudioPlayback(filename, offset); }
+        public void StopAudioPlayback() { _iPenAudioImpl.StopAudioPlayback(); }
+        public bool IsAudioPlaybackStarted() { return _iPenAudioImpl.IsAudioPlaybackStarted(); }
+
+        //IPenStrokesSync
+        public void GetStrokesSyncRange(out long rangeStart, out long rangeEnd) { _iPenStrokesSyncImpl.GetStrokesSyncRange(out rangeStart, out rangeEnd); }
+        public IPenData SyncStrokes(long rangeStart, long rangeEnd) { return _iPenStrokesSyncImpl.SyncStrokes(rangeStart, rangeEnd); }
+
+        //IPenSessions
+        public String[] GetSessionNames() { return _iPenSessionsImpl.GetSessionNames(); }
+        public byte[] GetSessionBytes(String sessionName) { return _iPenSessionsImpl.GetSessionBytes(sessionName); }
+        public void RemoveSession(String sessionName) { _iPenSessionsImpl.RemoveSession(sessionName); }
+
+        //IPenPatternLicense
+        public String GetPatternLicense() { return _iPenPatternLicenseImpl.GetPatternLicense(); }
+        public ulong GetPenId() { return _iPenPatternLicenseImpl.GetPenId(); }
+        public ulong GetExpiration() { return _iPenPatternLicenseImpl.GetExpiration(); }
+        public ulong GetDuration() { return _iPenPatternLicenseImpl.GetDuration(); }
+        public String GetSignature() { return _iPenPatternLicenseImpl.GetSignature(); }
+
+        public String GetItems() { return _iPenArchiveInfoImpl.GetItems(); }
+        public String GetItems(ulong startTime) { return _iPenArchiveInfoImpl.GetItems(startTime); }
+        public int PutItem(String docID, uint copy) { return _iPenArchiveInfoImpl.PutItem(docID, copy); }
+
+        //End - PenAccessApi Interface
+        
+        private void InitializeImplementations(IPenIdentity identity)
+        {
+            _iPenImpl = new IPenImpl(this, identity, PenType.AX3);
+            _iPenMemoryImpl = new IPenMemoryImpl(identity);
+            _iPenPropertiesImpl = new IPenPropertiesImpl(identity, _supportedProperies);
+            _iPenUpgradeableImpl = new IPenUpgradeableImpl(this, identity);
+            _iLowLevelPenImpl = new ILowLevelPenImpl(this, identity);
+            _iPenMaintenanceImpl = new IPenMaintenanceImpl(this, identity);
+            _ierrorPenImpl = new IErrorPenImpl(this, identity);
+            _iPenStrokesImpl = new IPenStrokesImpl(this, identity);
+            _iPenHardwareLocationImpl = new IPenHardwareLocationImpl();
+            _iPenConnectionImpl = new IPenConnectionImpl(identity);
+            _iPenEncryptionImpl = new IPenEncryptionImpl(identity);
+            _iPenPGModeImpl = new IPenPGModeImpl(identity);
+            _iPenStreamingImpl = new IPenStreamingImpl(identity);
+            _iPenStreamWithFeatureImpl = new IPenStreamWithFeatureImpl(identity);
+            _iPenNotificationsImpl = new IPenNotificationsImpl(identity);
+            _iPenAudioImpl = new IPenAudioImpl(identity);
+            _iPenStrokesSyncImpl = new IPenStrokesSyncImpl(this, identity);
+            _iPenSessionsImpl = new IPenSessionsImpl(this, identity);
+            _iPenPatternLicenseImpl = new IPenPatternLicenseImpl(identity);
+            _iPenArchiveInfoImpl = new IPenArchiveInfoImpl(this, identity);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+using Evmetix.Live.PenDriver;
+using Evmetix.Live.PenAccess.Common;
+
+namespace Evmetix.Live.PenAccess.LibraryLogic
+{
+    internal class AthenaBtAddressProperty : IProperty
+    {
+        public PenProperty Get(BasicPen pen)
+        {
+            Pen nativePen = (Pen)pen.GetNativePen();
+            IPenInfo info = nativePen as IPenInfo;
+            if (info == null)
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+            String btAddress = info.BtAddress;
+            return PenPropertyConverter.CreateStringProperty(btAddress);
+        }
+
+        public void Set(BasicPen pen, PenProperty property)
+        {
+            throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+
+using Evmetix.Live.PenDriver;
+using Evmetix.Live.PenAccess.Common;
+
+namespace Evmetix.Live.PenAccess.LibraryLogic
+{
+    internal class AthenaShipmentModeProperty : IProperty
+    {
+
+        public PenProperty Get(BasicPen pen)
+        {
+            (pen as AthenaPen).CheckIfLocked();
+            Pen nativePen = (Pen)pen.GetNativePen();
+            IPenStatus status = nativePen as IPenStatus;
+            if (status == null)
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+            Boolean shipmentMode = status.GetStatus().ShipmentMode;
+            return PenPropertyConverter.CreateBoolProperty(shipmentMode);
+        }
+
+        public void Set(BasicPen pen, PenProperty property)
+        {
+            (pen as AthenaPen).CheckIfLocked();
+
+            Pen nativePen = (Pen)pen.GetNativePen();
+            Boolean shipmentMode = PenPropertyConverter.PenPropertyToBool(property);
+
+            IPenRunCommands runCommands = nativePen as IPenRunCommands;
+            if (runCommands == null)
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+
+            runCommands.SetShipmentMode(shipmentMode);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Evmetix.Live.PenAccess.LibraryLogic
+{
+    /// <summary>
+    /// Pen is capable of outputing HUB number.
+    /// </summary>
+    internal interface IGetHubOperation
+    {
+        /// <summary>
+        /// Gets hub number.
+        /// </summary>        
+        uint GetHub();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evmetix.Live.PenAccess.LibraryLogic
+{
+    internal interface IRemoveStrokesPagesOperation
+    {
+        void RemoveStrokesPages(string[] pages);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evmetix.Live.PenAccess.LibraryLogic
+{
+    internal interface ISetOffIntervalOperation
+    {
+        void SetOffInterval(int seconds);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Evmetix.Live.PenAccess.LibraryLogic
+{
+    using Evmetix.Live.PenAccess.Common;
+
+    internal interface ISimulateDisconnectOperation
+    {
+        void SimulateDisconnect();
+    }
+}

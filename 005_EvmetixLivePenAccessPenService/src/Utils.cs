@@ -1,0 +1,16 @@
+using System;
+using Evmetix.Live.PenAccess.Common;
+
+namespace Evmetix.Live.PenAccess.PenService
+{
+    class Utils
+    {
+        public static void CheckOperationSupported(Object operationInterface)
+        {
+            if (operationInterface == null)
+            {
+                PenErrorHandler.Throw(PEN_ERROR.PEN_ERROR_NOT_SUPPORTED);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evmetix.Live.PenDriver
+{
+    /// <summary>
+    /// Event handler for Bluetooth events.
+    /// </summary>
+    public delegate void BluetoothEventHandler();
+}

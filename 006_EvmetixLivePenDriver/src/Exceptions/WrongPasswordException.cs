@@ -1,0 +1,13 @@
+namespace Evmetix.Live.PenDriver.Exceptions
+{
+    /// <summary>
+    /// The exception that is thrown when the password is incorrect
+    /// </summary>
+    public class WrongPasswordException : PenDriverException
+    {
+        public WrongPasswordException(string message)
+            : base(message)
+        {
+        }
+    }
+}

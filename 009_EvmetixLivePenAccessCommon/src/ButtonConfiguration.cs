@@ -1,0 +1,9 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    public enum ButtonConfiguration
+    {
+        Barrel,
+        Erase,
+        Notify
+    }
+}

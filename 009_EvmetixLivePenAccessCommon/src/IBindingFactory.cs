@@ -1,0 +1,10 @@
+using System.ServiceModel.Channels;
+
+namespace Evmetix.Live.PenAccess.Common
+{
+    public interface IBindingFactory
+    {
+        Binding CreateBinding();
+        string GetUrlHead();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    /// <summary>
+    /// PAF PenNotifyCallback type
+    /// </summary>
+    public enum NotifyType
+    {
+        Sync,
+        PenNotification,
+        UnsupportedPenConnected
+    }
+}

@@ -1,0 +1,11 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    /// <summary>
+    /// Pen Button
+    /// </summary>
+    public enum PenButton
+    {
+        btnBarrel,
+        btnErase
+    }
+}

@@ -1,0 +1,8 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    public enum PenEmulatorPenConnectionType
+    {
+        Usb,
+        Bluetooth
+    }
+}

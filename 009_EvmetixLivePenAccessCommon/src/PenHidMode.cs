@@ -1,0 +1,8 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    public enum PenHidMode
+    {
+        Standard,
+        Vendor
+    }
+}

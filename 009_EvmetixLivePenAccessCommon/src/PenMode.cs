@@ -1,0 +1,8 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    internal enum PenMode
+    {
+        ApplicationMode,
+        DfuMode
+    }
+}

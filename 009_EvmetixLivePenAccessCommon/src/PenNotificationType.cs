@@ -1,0 +1,9 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    public enum PenNotificationType
+    {
+        Any,
+        Json,
+        Binary
+    }
+}

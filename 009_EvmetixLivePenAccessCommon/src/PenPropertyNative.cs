@@ -1,0 +1,17 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    internal enum PenPropertyNative
+    {
+        PropertyPhone = 0,
+        PropertyEmail,
+        PropertyProductName,
+        PropertyWakeUpTime,
+        PropertyLeftHand,
+        PropertyLicenseKey,
+        PropertyHardware,
+        PropertyApplicationSoftware,
+        PropertyParameterSoftware,
+        PropertyCustomizationSoftware,
+        PropertyEncryptionEnabled
+    }
+}

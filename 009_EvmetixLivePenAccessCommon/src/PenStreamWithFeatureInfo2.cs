@@ -1,0 +1,19 @@
+using System.Runtime.InteropServices;
+
+namespace Evmetix.Live.PenAccess.Common
+{
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+    public struct PenStreamWithFeatureInfo2
+    {
+        [MarshalAs(UnmanagedType.U1)]
+        public bool enabled;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool hover;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool time;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool store;
+        [MarshalAs(UnmanagedType.U1)]
+        public bool nobuf;
+    }
+}

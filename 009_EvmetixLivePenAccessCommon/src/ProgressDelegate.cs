@@ -1,0 +1,4 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    public delegate void ProgressDelegate(int percentage);
+}

@@ -1,0 +1,12 @@
+namespace Evmetix.Live.PenAccess.Common
+{
+    public enum PropertyType
+    {
+        IntProperty,
+        BoolProperty,
+        StringProperty,
+        LongProperty,
+        DateTimeProperty,
+        ByteArray
+    }
+}
