@@ -12,7 +12,7 @@ namespace Evmetix.Live.Common
     {
         public IPenCommands Create(Stream inputStream, Stream outputStream)
         {
-            return new PenCommands(inputStream, outputStream);
+            return new Ape.ClientCommands(inputStream, outputStream);
         }
     }
 }

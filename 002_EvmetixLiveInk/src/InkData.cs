@@ -6,7 +6,7 @@ namespace Evmetix.Live.Ink
     /// Base class for storing ink data in a hierarchical order. There are many levels of possible ink data items but to be able to view each "page(note/picture)" separately they are divided
     /// in a page level.
     /// </summary>
-    public abstract class InkItem
+    public abstract partial class InkItem
     {
         #region fields
 
@@ -14,23 +14,6 @@ namespace Evmetix.Live.Ink
 
         #endregion fields
         #region construction
-
-        /// <summary>
-        /// ctor for an ink item
-        /// </summary>
-        protected InkItem()
-        {
-            _owner = null;
-        }
-
-        /// <summary>
-        /// ctor for an ink item with owner.
-        /// </summary>
-        /// <param name="owner">The ink data that owns this ink item</param>
-        protected InkItem(InkData owner)
-        {
-            _owner = owner;
-        }
 
         #endregion construction
     }

@@ -4,7 +4,7 @@ namespace Evmetix.Live.Ink {
     /// The different ink items are all implemented types of sample (eg Stroke, TimeSetItem, ...) 
     /// and is never used directly.
     /// </summary>
-    abstract public class InkItem {
+    abstract public partial class InkItem {
 
         /// <summary>
         /// Constructor for InkItem. 

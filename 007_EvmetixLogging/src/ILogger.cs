@@ -1,6 +1,6 @@
 using Evmetix.Logging;
 
-namespace Evmetix.Logging
+namespace Evmetix.Logging.Interfaces
 {
     internal interface ILogger
     {

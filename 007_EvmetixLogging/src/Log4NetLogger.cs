@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.IO;
+using ILogger = Evmetix.Logging.Interfaces.ILogger;
 using log4net;
 using log4net.Appender;
 using log4net.Config;

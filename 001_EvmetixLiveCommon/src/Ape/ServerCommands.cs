@@ -32,7 +32,7 @@ namespace Evmetix.Live.Common.Ape
         {
             _inputStream = inputStream;
             _outputStream = outputStream;
-            _messageDeserializer = new Deserializer (_inputStream);
+            _messageDeserializer = new Deserializer (_inputStream, null);
             Timeout = DefaultServerTimeout;
             ProtocolLogger.NameThread("APE Server");
         }

@@ -6,7 +6,7 @@ using System;
 
 namespace Evmetix.Live.Common.Ape.Exceptions
 {
-    internal class ApeException : Exception
+    public class ApeException : Exception
     {
         public ApeException()
         {

@@ -2,11 +2,6 @@ using System;
 
 namespace Evmetix.Live.Common.Ape.Exceptions
 {
-    public class ApeException : System.Exception
-    {
-        public ApeException(String str) : base(str) { }
-    }
-
     public class AbortException : ApeException
     {
         public AbortException(String str) : base(str)  { }
@@ -27,13 +22,4 @@ namespace Evmetix.Live.Common.Ape.Exceptions
         public SerialPortException(String str) : base(str) { }
     }
 
-    public class TimeoutException : ApeException
-    {
-        public TimeoutException(String str) : base(str) { }
-    }
-
-    public class UnexpectedException : ApeException
-    {
-        public UnexpectedException(String str) : base(str) { }
-    }
 }
