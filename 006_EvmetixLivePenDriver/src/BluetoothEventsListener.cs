@@ -57,10 +57,10 @@ namespace Evmetix.Live.PenDriver
         {
             try
             {
-                bool isBluetoothSupported = BluetoothRadio.IsSupported;
+                bool isBluetoothSupported = (BluetoothRadio.Default != null);
                 if (isBluetoothSupported == _bluetoothDown)
                 {
-                    _bluetoothDown = !BluetoothRadio.IsSupported;
+                    _bluetoothDown = !(BluetoothRadio.Default != null);
                     if (_bluetoothDown)
                     {
                         if (RadioDown != null)

@@ -4,7 +4,7 @@ using System.Linq;
 using nICAServiceSide;
 using Evmetix.Live.Common;
 using System.IO;
-using Evmetix.Live.Common.Ape.Commands;
+using Evmetix.Live.Common.Ape;
 
 namespace Evmetix.Live.PenDriver
 {
@@ -119,7 +119,7 @@ namespace Evmetix.Live.PenDriver
                     stream.ReadTimeout = ReadWriteTimeout;
                     stream.WriteTimeout = ReadWriteTimeout;
 
-                    FactoryPen factory = new FactoryPen(this, new ClientCommandsNoApeFactory());
+                    FactoryPen factory = new FactoryPen(this, new ClientCommandsFactory());
                     factory.Connect(stream);
                     pen = factory.CreatePen();
                 }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using Evmetix.Live.Common;
 using Evmetix.Live.Common.Json.Ares;
-using Evmetix.Live.Common.Json.Ober;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -68,7 +67,7 @@ namespace Evmetix.Live.PenDriver
                 {
                      stream = objIdMemory;
 
-                     info = JsonDeserializer.ReadInfoStream(stream);
+                     info = JsonDeserializer.ReadInfoStream(objIdMemory);
 
                      Logger.Info(this._debugId, "Pen identity parameters read. VID = " + info.vid + " PID = " + info.pid + " FW Version = "
                         + info.fwVersion + " Pen ID = " + info.id + " Total Memory = " + info.totalMem + " Bluetooth address = " + info.btAddr + " Error = " + info.error);

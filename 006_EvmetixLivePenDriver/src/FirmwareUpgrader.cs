@@ -204,7 +204,7 @@ namespace Evmetix.Live.PenDriver
 
             // A cable-connected pen is not waited for. The result is null, with no version check,
             // and transfer progress alone reaches 100.
-            if (_connection == ConnectionType.ConnectionType_Cable)
+            if (_connection == ConnectionType.USBPEN)
             {
                 _upgradedPen = null;
                 return _upgradedPen;
@@ -312,7 +312,7 @@ namespace Evmetix.Live.PenDriver
             if (!_disconnectRecieved)
             {
                 var base_progress = 50;
-                if (_connection == ConnectionType.ConnectionType_Cable)
+                if (_connection == ConnectionType.USBPEN)
                 {
                     base_progress = 100;
                 }

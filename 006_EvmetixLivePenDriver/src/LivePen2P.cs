@@ -8,10 +8,9 @@ using Evmetix.Live.Common.Json.Ares;
 using Evmetix.Live.Common.Json;
 using System.Security.Cryptography.X509Certificates;
 using Evmetix.Live.PenDriver.Exceptions;
+using UnexpectedException = Evmetix.Live.PenDriver.Exceptions.UnexpectedException;
 using Evmetix.Live.Common.Ape.Exceptions;
-using Evmetix.Live.Common.USBpen.ListenCmd;
 using Evmetix.Live.PenDriver.Emulator;
-using Evmetix.Live.Common.USBpen;
 
 namespace Evmetix.Live.PenDriver
 {

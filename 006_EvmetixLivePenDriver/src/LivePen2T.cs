@@ -5,10 +5,9 @@ using Evmetix.Live.Common.Json.Ares;
 using Evmetix.Live.Common.Json;
 using System.Globalization;
 using Evmetix.Live.Common;
-using Evmetix.Live.Common.USBpen;
 using Evmetix.Live.PenDriver.Exceptions;
+using UnexpectedException = Evmetix.Live.PenDriver.Exceptions.UnexpectedException;
 using Evmetix.Live.Common.Ape.Exceptions;
-using Evmetix.Live.Common.USBpen.ListenCmd;
 using Evmetix.Live.PenDriver.Emulator;
 
 namespace Evmetix.Live.PenDriver

@@ -364,8 +364,8 @@ namespace Evmetix.Live.PenDriver
         {
             if (_communicationSource != null
                 && _communicationSource is BluetoothPenSources)
-                return Common.ConnectionType.CONNECTION_TYPE_BT;
-            return Common.ConnectionType.CONNECTION_TYPE_USB;
+                return Common.ConnectionType.BLUETOOTHPEN;
+            return Common.ConnectionType.USBPEN;
         }
 
         /// <summary>
@@ -623,17 +623,17 @@ namespace Evmetix.Live.PenDriver
             if (e is StatusCodeException)
             {
                 var sce = (StatusCodeException)e;
-                if (sce.StatusCode == StatusCode.STATUS_ACCESS_DENIED_RETRY_ALLOWED)
+                if (sce.StatusCode == StatusCode.ObjectRefused)
                 {
                     Logger.Warn(this._debugId + ": " + context + " Failed due to object is refused", sce);
                     throw new CommonExceptions.WrongPasswordException(context + "Failed due to object is refused");
                 }
-                else if (sce.StatusCode == StatusCode.STATUS_OPERATION_NOT_ALLOWED)
+                else if (sce.StatusCode == StatusCode.NotPermitted)
                 {
                     Logger.Warn(this._debugId + ": " + context + " Failed due to operation is not permitted", sce);
                     throw new CommonExceptions.PenIsLockedException(context + "Failed due to operation is not permitted");
                 }
-                else if (sce.StatusCode == StatusCode.STATUS_OPERATION_NOT_SUPPORTED)
+                else if (sce.StatusCode == StatusCode.ObjectNotFound)
                 {
                     Logger.Warn(this._debugId + ": " + context + " Failed due to operation is not supported", sce);
                     throw new NotSupportedException(context + "Failed due to operation is not suppoted");
@@ -660,12 +660,12 @@ namespace Evmetix.Live.PenDriver
             if (e is StatusCodeException)
             {
                 var sce = (StatusCodeException)e;
-                if (sce.StatusCode == StatusCode.STATUS_TRANSFER_ABORTED)
+                if (sce.StatusCode == StatusCode.UserAbort)
                 {
                     Logger.Warn(this._debugId + ": " + context + " Transfer was aborted by user", sce);
                     throw new OperationAbortedException(context + " Transfer was aborted by user.");
                 }
-                else if (sce.StatusCode == StatusCode.STATUS_OPERATION_NOT_SUPPORTED)
+                else if (sce.StatusCode == StatusCode.ObjectNotFound)
                 {
 
                     Logger.Warn(this._debugId + ": " + context + "Failed due to trying to access unknown object.", e);

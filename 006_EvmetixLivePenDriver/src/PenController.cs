@@ -11,6 +11,7 @@ using System.Linq;
 using Evmetix.Live.Common;
 using Evmetix.Live.Common.Ape.Exceptions;
 using Evmetix.Live.PenDriver.Exceptions;
+using UnexpectedException = Evmetix.Live.PenDriver.Exceptions.UnexpectedException;
 
 using Evmetix.Logging;
 

@@ -19,7 +19,7 @@ namespace Evmetix.Live.PenAccess.Common
             }
             catch (Exception e)
             {
-                FaultException ex = new FaultException<ServiceFault>(new ServiceFault(LIBRARY_ERROR.UNEXPECTED_ERROR), string.Format("Unexpected exception, message {0}", e.Message));
+                FaultException ex = new FaultException<ServiceFault>(new ServiceFault(LIBRARY_ERROR.PAF_UNDEFINED_ERROR), string.Format("Unexpected exception, message {0}", e.Message));
                 throw ex;
             }
         }

@@ -13,9 +13,9 @@ namespace Evmetix.Live.PenAccess.Client {
 
         public PenEvents() {
             _state = InternalCAPI.PenLibraryCreatePenManager (out _penManager);
-            if (_state == NativePAFError.Success) {
+            if (_state == NativePAFError.PENLIBRARY_API_OK) {
                 _state = InternalCAPI.PenLibraryInitPenManager(_penManager);
-                if (_state == NativePAFError.Success) {
+                if (_state == NativePAFError.PENLIBRARY_API_OK) {
                     // Keep a reference to the delegates to prevent garbage collection.
                     connectNative = new InternalCAPI.PenConnectedCallback(this.PenConnectedNative);
                     disconnectNative = new InternalCAPI.PenDisconnectedCallback(this.PenDisconnectedNative);
@@ -29,7 +29,7 @@ namespace Evmetix.Live.PenAccess.Client {
                         penUpdateNative,
                         IntPtr.Zero);
 
-                    if (_state != NativePAFError.Success) {
+                    if (_state != NativePAFError.PENLIBRARY_API_OK) {
                         PAFLogger.Error("Failed to subscribe for pen events, error code: " + _state);
                     }
                 } else {
