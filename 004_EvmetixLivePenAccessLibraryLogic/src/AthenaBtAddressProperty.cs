@@ -12,14 +12,14 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             Pen nativePen = (Pen)pen.GetNativePen();
             IPenInfo info = nativePen as IPenInfo;
             if (info == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             String btAddress = info.BtAddress;
             return PenPropertyConverter.CreateStringProperty(btAddress);
         }
 
         public void Set(BasicPen pen, PenProperty property)
         {
-            throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+            throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
         }
     }
 }

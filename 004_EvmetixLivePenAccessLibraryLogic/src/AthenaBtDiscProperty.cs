@@ -14,7 +14,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             Pen nativePen = (Pen)pen.GetNativePen();
             IPenStatus status = nativePen as IPenStatus;
             if (status == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             Boolean btDisc = status.GetStatus().BtDisc;
             return PenPropertyConverter.CreateBoolProperty(btDisc);
         }
@@ -28,7 +28,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
             IPenRunCommands runCommands = nativePen as IPenRunCommands;
             if (runCommands == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             
             runCommands.SetBtDisc(btDisc);
         }

@@ -13,7 +13,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             Pen nativePen = (Pen)pen.GetNativePen();
             IPenSettings settings = nativePen as IPenSettings;
             if (settings == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             Boolean btOn = settings.GetSettings().BtOn;
             return PenPropertyConverter.CreateBoolProperty(btOn);
         }
@@ -27,7 +27,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
             IPenSettings settings = nativePen as IPenSettings;
             if (settings == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             
             settings.SetBtOn(btOn);
         }

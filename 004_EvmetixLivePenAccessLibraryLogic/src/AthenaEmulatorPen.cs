@@ -28,7 +28,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
         // Constructor
         public AthenaEmulatorPen(Evmetix.Live.PenDriver.Emulator.Pen emuPen, IPenDriver penDriver)
-            : base(InternalPenType.ATHENA, emuPen.Id.ToString(), true, penDriver)
+            : base(InternalPenType.LivePen2, emuPen.Id.ToString(), true, penDriver)
         {
             _emuPen = emuPen;
             _penType = ExtractPenType(emuPen.InfoJson);
@@ -140,7 +140,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             }
             if (_emuPen.ContainsCustomId(id) == false)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.INVALID_INPUT);             
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_INVALIDPARAMETER);             
             }
             else
             {
@@ -227,12 +227,12 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     // 1808 is Proto1 decimal value
                     if (reg.Groups[1].Value == "1808")
                     {
-                        return InternalPenType.SEYMOUR;
+                        return InternalPenType.TigerPen;
                     }
                     // 1796 is MUX-1P1 decimal value
                     if (reg.Groups[1].Value == "1796")
                     {
-                        return InternalPenType.WAGNER;
+                        return InternalPenType.ProfessionalPen;
                     }
                 }
                 
@@ -240,7 +240,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             catch
             { }
             // Default type
-            return InternalPenType.ATHENA;
+            return InternalPenType.LivePen2;
         }
 
         #region Abstract class implementation

@@ -13,14 +13,14 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             Pen nativePen = (Pen)pen.GetNativePen();
             IPenStatus status = nativePen as IPenStatus;
             if (status == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             Boolean encEnabled = status.GetStatus().Encryption;
             return PenPropertyConverter.CreateBoolProperty(encEnabled);
         }
 
         public void Set(BasicPen pen, PenProperty property)
         {
-            throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+            throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     var penInfo = pen as IPenInfo;
                     if (penInfo == null)
                     {
-                        throw ErrorFactory.CreateFaultException(PEN_ERROR.NOT_ALLOWED_TO_CHANGE);
+                        throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_OPERATION_NOT_PERMITTED);
                     }
                     penInfo.GetInfo();
                 }
@@ -23,7 +23,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
             if (pen.IsZombie)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.COM_PEN_ERROR);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENNOTRESPONDING);
             }
         }
 
@@ -31,7 +31,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         {
             if (inProgress)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.SYNCHRONIZE_IN_PROGRESS);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_ALREADYINPROGRESS);
             }
         }
     }

@@ -13,7 +13,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             Pen nativePen = (Pen)pen.GetNativePen();
             IPenSettings settings = nativePen as IPenSettings;
             if (settings == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             Boolean leftHand = settings.GetSettings().LeftHand;
             return PenPropertyConverter.CreateBoolProperty(leftHand);
         }
@@ -27,7 +27,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
             IPenSettings settings = nativePen as IPenSettings;
             if (settings == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             
             if (settings.GetSettings().LeftHand != leftHand)
             {

@@ -65,7 +65,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         /// </summary>
         /// <param name="athenaPen">Athena pen</param>
         public AthenaPen(Evmetix.Live.PenDriver.Pen realAthenaPen, string penId, bool emulated, ConnectionType connectionType, IPenDriver penDriver)
-            : base(InternalPenType.ATHENA, penId, emulated, penDriver)
+            : base(InternalPenType.LivePen2, penId, emulated, penDriver)
         {
             _realAthenaPen = realAthenaPen;
             _connectionType = connectionType;
@@ -87,7 +87,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         }
 
         public AthenaPen(Evmetix.Live.PenDriver.Pen realAthenaPen, string penId, IPenDriver penDriver)
-            : base(InternalPenType.ATHENA, penId, penDriver)
+            : base(InternalPenType.LivePen2, penId, penDriver)
         {
             _realAthenaPen = realAthenaPen;
 
@@ -118,7 +118,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     IPenInfo penInfo = this._realAthenaPen as IPenInfo;
                     if (penInfo == null)
                     {
-                        throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                        throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
                     }
                     penInfo.GetInfo();
                     this._penId = this._realAthenaPen.Id.ToString();
@@ -149,7 +149,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 IPenStrokes psinf = _realAthenaPen as IPenStrokes;
                 if (psinf == null)
                 {
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
                 }
 
                 // Get the strokes in form of an evmetix pen file
@@ -212,7 +212,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     {
                         // Easiest case, Athena pen stores values in DV form and pen where these files are read are USB pens (I1). No conversion needed
                         penData = new InternalPenData();
-                        penData.Type = InternalPenDataType.DIGITAL_INK;
+                        penData.Type = InternalPenDataType.Binary;
                         penData.Data = tmp;
                         
                         // Return back correct data type
@@ -222,7 +222,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     {
                         // Store as STF 
                         penData = new InternalPenData();
-                        penData.Type = InternalPenDataType.STF;
+                        penData.Type = InternalPenDataType.Stf2x;
                         penData.Data = tmp;
                         penData.PageAddresses = new string[] { PageAddress.AllRegularAddress.ToString() };
 
@@ -234,7 +234,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                         PAFLogger.Info("AthenaPen.GetStrokes: Strokes seams to be corrupted");
 
                         penData = new InternalPenData();
-                        penData.Type = InternalPenDataType.STF;
+                        penData.Type = InternalPenDataType.Stf2x;
                         penData.Data = tmp;
                         penData.PageAddresses = new string[] { PageAddress.AllRegularAddress.ToString() };
 
@@ -263,7 +263,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenStrokes psinf = _realAthenaPen as IPenStrokes;
             if (psinf == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             // Remove strokes from the pen
@@ -284,7 +284,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenStatus penStatus = _realAthenaPen as IPenStatus;
             if (penStatus == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             // Return the used memory
@@ -304,7 +304,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenInfo penInfo = this._realAthenaPen as IPenInfo;
             if (penInfo == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             // Return the total memory
@@ -326,7 +326,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenStatus penStatus = _realAthenaPen as IPenStatus;
             if (penStatus == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             // Return the battery status
@@ -476,7 +476,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenRunCommands pruinf = _realAthenaPen as IPenRunCommands;
             if (pruinf == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             // Reset the pen
@@ -491,19 +491,19 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         {
             if (this.InProgress)
             {
-                return PEN_ERROR.NO_ERROR;
+                return PEN_ERROR.PAF_SUCCESS;
             }
 
             if (this._realAthenaPen.IsZombie)
             {
-                return PEN_ERROR.PEN_IS_ZOMBIE;
+                return PEN_ERROR.PAF_PENNOTCONNECTED;
             }
 
             // Check if IPenInfo inteface is supported and if so, branch
             IPenInfo penInf = this._realAthenaPen as IPenInfo;
             if (penInf == null)
             {
-                return PEN_ERROR.UNSUPPORTED_OPERATION;
+                return PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED;
             }
 
             return NativeToPafError(penInf.Error);
@@ -521,7 +521,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenInfo penInf = this._realAthenaPen as IPenInfo;
             if (penInf == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return penInf.Error;
@@ -539,14 +539,14 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenInfo penInf = this._realAthenaPen as IPenInfo;
             if (penInf == null)
             {
-                return PEN_ERROR.UNSUPPORTED_OPERATION;
+                return PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED;
             }
 
             ulong error = penInf.Error;
             if (error == 0)
             {
                 // No known pen error can be resolved at this state
-                return PEN_ERROR.NO_ERROR;
+                return PEN_ERROR.PAF_SUCCESS;
             }
 
             // Try to recover by reading pens info.json
@@ -597,7 +597,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenStatus penStatus = _realAthenaPen as IPenStatus;
             if (penStatus == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             // Check authenticator
@@ -619,7 +619,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenCA penCA = _realAthenaPen as IPenCA;
             if (penCA == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             // Handle problem with installing eCA at the moment with error codes feature since pen creation
@@ -634,7 +634,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 
                 
                 // Pen will most probably not work anymore, we should ask for it to be power cycled "moving"
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.GENERAL_ERROR);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_FAIL);
             }
         }
 
@@ -647,7 +647,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             AthenaHelpers.CheckZombiePen(this._realAthenaPen);
             CheckIfLocked();
 
-            throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+            throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
         }
 
         /// <summary>
@@ -663,7 +663,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenEncryption pe = _realAthenaPen as IPenEncryption;
             if (pe == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             pe.RemoveEncryptionKey();
@@ -683,7 +683,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenEncryption pe = _realAthenaPen as IPenEncryption;
             if (pe == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             EncryptionKeyInfo eki = pe.GetEncryptionKeyInfo();
@@ -707,7 +707,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             IPenEncryption pe = _realAthenaPen as IPenEncryption;
             if (pe == null)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.UNSUPPORTED_OPERATION);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             pe.InstallEncryptionKey(info.Name, (ulong)info.SerialNumber, rsaExponentBuffer, rsaModulusBuffer, digitalSignature);
@@ -843,7 +843,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         {
             if (this.IsLocked() == true)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_LOCKED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENACCESSDENIED);
             }
         }
 
@@ -886,12 +886,12 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             {
                 case 0:
                     {
-                        return PEN_ERROR.NO_ERROR;
+                        return PEN_ERROR.PAF_SUCCESS;
                     }
 
                 default:
                     {
-                        return PEN_ERROR.PEN_UNSTABLE;
+                        return PEN_ERROR.PAF_PENPANIC;
                     }
             }
         }

@@ -36,8 +36,8 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         {
             _athenaPensList = new List<BasicNativePenPair>();
             _connectionTypesDict = new Dictionary<global::Evmetix.Live.Common.ConnectionType, ConnectionType>();
-            _connectionTypesDict[global::Evmetix.Live.Common.ConnectionType.Usb] = ConnectionType.Usb;
-            _connectionTypesDict[global::Evmetix.Live.Common.ConnectionType.Virtual] = ConnectionType.Virtual;
+            _connectionTypesDict[global::Evmetix.Live.Common.ConnectionType.USBPEN] = ConnectionType.Usb;
+            _connectionTypesDict[global::Evmetix.Live.Common.ConnectionType.BLUETOOTHPEN] = ConnectionType.Bluetooth;
         }
 
         public event PenConnectedDelegate PenConnected;
@@ -153,10 +153,10 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             {
                 switch (type)
                 {
-                    case InternalPenType.Athena1800:
+                    case InternalPenType.TigerPen:
                         pen.InfoJson = Regex.Replace(pen.InfoJson, "\"pid\":\\d+", "\"pid\":1808", RegexOptions.IgnoreCase);
                         break;
-                    case InternalPenType.Pink:
+                    case InternalPenType.ProfessionalPen:
                         pen.InfoJson = Regex.Replace(pen.InfoJson, "\"pid\":\\d+", "\"pid\":1796", RegexOptions.IgnoreCase);
                         break;
                 }
@@ -190,7 +190,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     PAFLogger.Info(
                         string.Format("AthenaPenDriver.RemoveEmulatorPen: Expected athena pen but got different"));
 
-                    throw (ErrorFactory.CreateFaultException(PEN_ERROR.PARAMETER_ERROR));
+                    throw (ErrorFactory.CreateFaultException(PEN_ERROR.PAF_INVALIDPARAMETER));
                 }
                 
                 string id = pen.GetID();
@@ -257,18 +257,18 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             string id = pen.Id.ToString();
             PAFLogger.Info(string.Format("Athena pen {0} added to the list", id));
 
-            InternalPenType penType = InternalPenType.Unrecognized;
+            InternalPenType penType = InternalPenType.LivePen2;
             ConnectionType connection = ConnectionType.Usb;
             bool isEmulated = false;
             try
             {
                 if(pen.ProductId == 1808)
                 {
-                    penType = InternalPenType.Athena1800;
+                    penType = InternalPenType.TigerPen;
                 }
                 else if(pen.ProductId == 1796)
                 {
-                    penType = InternalPenType.Pink;
+                    penType = InternalPenType.ProfessionalPen;
                 }
 
                 connection = _connectionTypesDict[pen.GetConnectionType()];
@@ -399,7 +399,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
                 PAFLogger.Info(string.Format("AthenaPenDriver.Pen_NotificationEvent notify text {0}: ", notify));
 
-                OnPenNotify(NotifyType.PublicKey, penToNotify, notify);
+                OnPenNotify(NotifyType.PenNotification, penToNotify, notify);
             }
             catch(Exception e)
             {

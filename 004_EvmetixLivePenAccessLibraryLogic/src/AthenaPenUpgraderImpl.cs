@@ -60,7 +60,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
                         IPenFwBin penFw = pen as IPenFwBin;
                         if (penFw == null)
-                            throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                            throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
                        
                         FirmwareUpgrader upgrader = penFw.FirmwareUpgrader();
                         if (upgrader == null)

@@ -13,7 +13,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             Pen nativePen = (Pen)pen.GetNativePen();
             IPenSettings settings = nativePen as IPenSettings;
             if (settings == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             var time = DateTimeConvert.MsToDateTime((long)settings.GetSettings().Time);
             return PenPropertyConverter.CreateDateTimeProperty(time);
         }
@@ -28,7 +28,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             
             IPenSettings settings = nativePen as IPenSettings;
             if (settings == null)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             
             settings.SetTime(value);
         }

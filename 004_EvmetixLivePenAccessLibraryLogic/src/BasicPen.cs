@@ -113,7 +113,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         
 
         public PafApcDfuPen(nApcApi.DfuDiscovery nativePenDiscovery, string penId, string deviceLocation, IPenDriver penDriver)
-            : base(InternalPenType.FirstBorn, PenMode.Dfu, penId, false, penDriver)
+            : base(InternalPenType.ApcPen, PenMode.DfuMode, penId, false, penDriver)
         {
             try
             {

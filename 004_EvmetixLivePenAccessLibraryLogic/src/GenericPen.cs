@@ -52,7 +52,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (!(_nativePen is IPenSynchronizable))
             {
                 PAFLogger.Error("ApcPen.GetPageList: IPenSynchronizablePGC not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             int count;
@@ -69,7 +69,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 }
                 catch (APCException ex)
                 {  // don't let a failure in the encrypted data stop things from working normally
-                   if (ex.ErrorCode != PENSDK_ERROR.PENSDK_ERROR_APCRIOS_ITEM_NOT_FOUND)
+                   if (ex.ErrorCode != PENSDK_ERROR.PENSDK_PENOPERATIONNOTSUPPORTED)
                         throw;
                 }
             }
@@ -103,7 +103,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 }
                 catch (APCException ex)
                 {  // don't let a failure in the encrypted data stop things from working normally
-                    if (ex.ErrorCode != PENSDK_ERROR.PENSDK_ERROR_APCRIOS_ITEM_NOT_FOUND)
+                    if (ex.ErrorCode != PENSDK_ERROR.PENSDK_PENOPERATIONNOTSUPPORTED)
                        throw;
                 }
             }            
@@ -118,7 +118,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (!(_nativePen is IPenSynchronizable))
             {
                 PAFLogger.Error("ApcPen.RemoveStrokes: IPenSynchronizable not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             ((IPenSynchronizable)_nativePen).RemoveAllStrokes();
@@ -132,7 +132,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (!(_nativePen is IPenSynchronizable))
             {
                 PAFLogger.Error("ApcPen.RemoveStrokes: IPenSynchronizable not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             PageAddress pg;
@@ -219,7 +219,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (ap == null)
             {
                 PAFLogger.Error("ApcPen.GetPin: IPenBluetooth not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return ap.GetAutoPowerOff();
@@ -236,12 +236,12 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (ap == null)
             {
                 PAFLogger.Error("ApcPen.GetPin: IPenBluetooth not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             int[] pocketModeIntervalValuesList = ap.GetSupportedValues();
             if (!pocketModeIntervalValuesList.Contains(seconds))
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_VALUE_IS_NOT_WITHIN_THE_RANGE);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_INVALIDPARAMETER);
             ap.SetAutoPowerOff((ushort) seconds);
         }
 
@@ -256,7 +256,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (ap == null)
             {
                 PAFLogger.Error("ApcPen.GetOffSupportedValues: IPenAutoPower not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return ap.GetSupportedValues();
@@ -287,7 +287,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         /// <returns>ConnectionType</returns>
         public ConnectionType GetConnectionType()
         {
-            return ConnectionType.USB;
+            return ConnectionType.Usb;
         }
 
 

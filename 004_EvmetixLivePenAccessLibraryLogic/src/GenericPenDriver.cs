@@ -7,7 +7,6 @@ using System.ServiceModel;
 using Evmetix.Live.PenAccess.Common;
 using Evmetix.Live.PenAccess.Common.Logging;
 using Evmetix.Live.PenDriver.Emulator;
-using Evmetix.Live.PenAccess.Common.EventPattern;
 using Evmetix.GenericPenInterfaces;
 
 #endregion

@@ -14,7 +14,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
         public void Set(BasicPen pen, PenProperty property)
         {
-            throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_UNSUPPORTED_PROPERTY);
+            throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Timers;
 using Evmetix.Live.PenAccess.Common;
 using Evmetix.Live.PenDriver;
-using Evmetix.Live.PenAccess.LibraryLogic.AsyncResults;
 namespace Evmetix.Live.PenAccess.LibraryLogic
 {
     internal delegate void PenConnectedDelegate(BasicPen pen);

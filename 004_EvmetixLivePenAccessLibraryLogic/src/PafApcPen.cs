@@ -35,7 +35,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         bool _locked = true;
 
         public PafApcPen(IPen pen, string serial, IPenDriver penDriver,long vid,long pid)
-            : base(InternalPenType.IO, pen, serial, penDriver,vid,pid)
+            : base(InternalPenType.ApcPen, pen, serial, penDriver,vid,pid)
         {
         }
 
@@ -49,7 +49,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (!(_nativePen is IPenPassword))
                 {
                     PAFLogger.Error("ApcPen.Locked: IPenPassword not implemented");
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
                 }
 
                 _locked = ((IPenPassword)_nativePen).IsLocked();
@@ -69,13 +69,13 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (!(_nativePen is IPenSynchronizablePGC))
                 {
                     PAFLogger.Error("ApcPen.GetStrokes: IPenSynchronizablePGC not implemented");
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
                 }
 
                 byte[] buffer = ((IPenSynchronizablePGC)_nativePen).GetAllPages();
                 if (buffer != null)
                 {
-                    strokes.Add(new InternalPenData() { Type = InternalPenDataType.PGC, Data = buffer, PageAddresses = new string[] { PageAddress.AllRegularAddress.ToString() } });
+                    strokes.Add(new InternalPenData() { Type = InternalPenDataType.Pgc1x, Data = buffer, PageAddresses = new string[] { PageAddress.AllRegularAddress.ToString() } });
                 }
 
                 //Support encrypted data
@@ -124,13 +124,13 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (!(_nativePen is IPenSynchronizablePGC))
                 {
                     PAFLogger.Error("ApcPen.GetStrokes: IPenSynchronizablePGC not implemented");
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
                 }
 
                 byte[] buffer = ((IPenSynchronizablePGC)_nativePen).GetPages(addresses.ToArray());
                 if (buffer != null)
                 {
-                    strokes.Add(new InternalPenData() { Type = InternalPenDataType.PGC, Data = buffer, PageAddresses = (string[])pages.Clone() });
+                    strokes.Add(new InternalPenData() { Type = InternalPenDataType.Pgc1x, Data = buffer, PageAddresses = (string[])pages.Clone() });
                 }
 
                 //Support encrypted data
@@ -189,7 +189,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (bt == null)
             {
                 PAFLogger.Error("ApcPen.GetPin: IPenBluetooth not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return bt.GetBluetoothPin();
@@ -207,7 +207,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (bt == null)
             {
                 PAFLogger.Error("ApcPen.SetPin: IPenBluetooth not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             bt.SetBluetoothPin(pinCode);
@@ -230,7 +230,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (pw == null)
             {
                 PAFLogger.Error("ApcPen.IsPasswordSet: IPenPassword not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return pw.IsPasswordSet();
@@ -250,7 +250,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (pw == null)
             {
                 PAFLogger.Error("ApcPen.Unlock: IPenPassword not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
             pw.Unlock(password);
         }
@@ -266,7 +266,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (pw == null)
             {
                 PAFLogger.Error("ApcPen.GetPasswordHint: IPenPassword not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return pw.GetPasswordHint();
@@ -280,7 +280,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (pw == null)
             {
                 PAFLogger.Error("ApcPen.SetPassword: IPenPassword not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             Encoding enc = System.Text.Encoding.UTF8;
@@ -304,7 +304,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (pw == null)
             {
                 PAFLogger.Error("ApcPen.RemovePassword: IPenPassword not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
             //Changing a password will not change or remove the password already encrypted strokes.
             pw.RemovePasswordData(password);
@@ -323,7 +323,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.InstallCertificate: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             penEncryption.InstallCertificate(new CertificateInfo(info.FormatVersion, info.Name, info.SerialNumber), rsaExponentBuffer, rsaModulusBuffer, digitalSignature);
@@ -342,7 +342,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.GetCertificateInfo: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
             CertificateInfo info = penEncryption.GetCertificateInfo();
             return new CertificateInformation(info.FormatVersion, info.Name, info.SerialNumber);
@@ -361,7 +361,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.ClearCertificate: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             penEncryption.ClearCertificate();
@@ -380,7 +380,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.HasSigningKey: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return penEncryption.HasSigningKey();
@@ -399,7 +399,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.InstallSigningKey: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             penEncryption.InstallSigningKey(1, key.Exponent, key.Modulus, key.D, key.P, key.Q, key.DP, key.DQ, key.InverseQ);
@@ -418,7 +418,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.ClearSigningKey: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             penEncryption.ClearSigningKey();
@@ -437,7 +437,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.HasCertificateAuthenticator: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return penEncryption.HasCertificateAuthenticator();
@@ -456,7 +456,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (penEncryption == null)
             {
                 PAFLogger.Error("ApcPen.InstallCertificateAuthenticator: IPenEncryption not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             penEncryption.InstallCertificateAuthenticator(oldCertificateAuthenticator, newCertificateAuthenticator);
@@ -506,7 +506,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         protected override void CheckIfLocked()
         {
             if (Locked)
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_PEN_LOCKED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENACCESSDENIED);
         }
 
         private static string ParseFirmwareVersion(string applicationSoftware)
@@ -529,7 +529,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (dfu == null)
             {
                 PAFLogger.Error("ApcPen.GetPort: cann't get corresponding dfu pen");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             return dfu;
@@ -542,7 +542,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             if (!(_nativePen is IPenSynchronizableEncrypted))
             {
                 PAFLogger.Error("ApcPen.GetStrokesPages: IPenSynchronizableEncrypted not implemented");
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_IMPLEMENTED);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
 
             try
@@ -550,12 +550,12 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (((IPenSynchronizableEncrypted)_nativePen).HasEncryptedData() > 0)
                 {
                     byte[] buffer = ((IPenSynchronizableEncrypted)_nativePen).GetEncryptedData();
-                    result = new InternalPenData() { Type = InternalPenDataType.Encrypted, Data = buffer };
+                    result = new InternalPenData() { Type = InternalPenDataType.EncryptedStf2x, Data = buffer };
                 }
             }
             catch (APCException ex)
             {
-                if (ex.ErrorCode != PENSDK_ERROR.PENSDK_ERROR_APCRIOS_ITEM_NOT_FOUND)
+                if (ex.ErrorCode != PENSDK_ERROR.PENSDK_PENOPERATIONNOTSUPPORTED)
                     throw;
             }
 
@@ -581,7 +581,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             }
             catch (APCException ex)
             {
-                if (ex.ErrorCode != PENSDK_ERROR.PENSDK_ERROR_APCRIOS_ITEM_NOT_FOUND)
+                if (ex.ErrorCode != PENSDK_ERROR.PENSDK_PENOPERATIONNOTSUPPORTED)
                     throw;
             }
         }

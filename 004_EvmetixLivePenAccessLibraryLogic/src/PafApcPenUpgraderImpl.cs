@@ -66,7 +66,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (penDriver == null)
                 {
                     PAFLogger.Error("PafApcPenUpgraderImpl.Upgrade: PenDriver is null");
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.INTERNAL_ERROR);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_UNDEFINED_ERROR);
                 }
 
                 PafApcPen apcPafPen = penToUpgrade as PafApcPen;
@@ -83,7 +83,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (dfuPafPen == null)
                 {
                     PAFLogger.Error("PafApcPenUpgraderImpl.Upgrade: No dfu api pen found");
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.DFU_NO_PEN_FOUND);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENNOTCONNECTED);
                 }
 
                 deviceLocation = dfuPafPen.DeviceLocation;
@@ -108,7 +108,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (dfuPen == null)
                 {
                     PAFLogger.Error("PafApcPenUpgraderImpl.Upgrade: Failed to switch pen into dfu mode");
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.DFU_AFTER_UPGRADE_NO_PEN_FOUND);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENNOTCONNECTED);
                 }
 
                 UploadFirmware(dfuPen, firmwareData);
@@ -117,7 +117,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 if (pafApcPen == null)
                 {
                     PAFLogger.Error("PafApcPenUpgraderImpl.Upgrade: Failed to reconnect the pen");
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.DFU_AFTER_UPGRADE_NO_PEN_FOUND);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENNOTCONNECTED);
                 }
 
                 newPen = WaitForBasicPen(pafApcPen.GetID());
@@ -210,7 +210,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             }
             if(invalidPen == true)
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.DFU_INVALID_PRODUCT_FILE);                
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_FIRMWARENOTVALID);                
             }
         }
 
@@ -266,7 +266,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             {
                 if (_aborted)
                 {
-                    throw ErrorFactory.CreateFaultException(PEN_ERROR.OPERATION_ABORTED);
+                    throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_ABORTED);
                 }
                 PafApcDfuPen dfuApiPen = null;
 

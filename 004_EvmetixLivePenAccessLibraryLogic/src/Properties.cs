@@ -90,7 +90,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
         public void Set(BasicPen pen, PenProperty property)
         {
-            throw ErrorFactory.CreateFaultException(PEN_ERROR.NOT_ALLOWED_TO_CHANGE);
+            throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_OPERATION_NOT_PERMITTED);
         }
 
         #endregion

@@ -32,49 +32,49 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 			_penProperties = new Dictionary<InternalPenType, Dictionary<InternalPropertyID, IProperty>>();
 			
 			//Athena pen properties
-			_penProperties[InternalPenType.Evmetix] = new Dictionary<InternalPropertyID, IProperty>();
+			_penProperties[InternalPenType.LivePen2] = new Dictionary<InternalPropertyID, IProperty>();
 			
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.PenName] = new AthenaNameProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.ShipmentMode] = new AthenaShipmentModeProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.BluetoothTurnedOn] = new AthenaBtOnProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.BluetoothDisconnectAllowed] = new AthenaBtDiscProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.PenTime] = new AthenaTimeProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.BluetoothAddress] = new AthenaBtAddressProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.LeftHand] = new AthenaLeftHandProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.EncryptionEnabled] = new AthenaEncryptionEnabledProperty();
-			_penProperties[InternalPenType.Evmetix][InternalPropertyID.PenHardwareVersion] = new AthenaHardwareProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.Name] = new AthenaNameProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.ShipmentMode] = new AthenaShipmentModeProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.BtOn] = new AthenaBtOnProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.BtDisc] = new AthenaBtDiscProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.Time] = new AthenaTimeProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.BluetoothAddress] = new AthenaBtAddressProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.LeftHand] = new AthenaLeftHandProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.EncryptionEnabled] = new AthenaEncryptionEnabledProperty();
+			_penProperties[InternalPenType.LivePen2][InternalPropertyID.Hardware] = new AthenaHardwareProperty();
 			
 			
 			//Emulator pen properties
-			_penProperties[InternalPenType.Emulator] = new Dictionary<InternalPropertyID, IProperty>();
+			_penProperties[InternalPenType.ApcPen] = new Dictionary<InternalPropertyID, IProperty>();
 			
 			// Emulator and Quabenor use the same handler classes for shared settings, but each
 			// type gets its own instances.
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.PenName] = new GenericPenNameProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.PenTime] = new GenericPenTimeProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.BluetoothTurnedOn] = new ApcBtOnProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.BluetoothDisconnectAllowed] = new ApcDiscAllowedProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.UserPhone] = new GenericPenUserPhoneProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.UserEmail] = new GenericPenUserEmailProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.ProductName] = new GenericPenProductNameProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.WakeUp] = new ApcWakeUpProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.PenHardwareVersion] = new HardwareProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.ApplicationSoftwareVersion] = new ApplicationSoftwareProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.ParameterSoftwareVersion] = new ParameterSoftwareProperty();
-			_penProperties[InternalPenType.Emulator][InternalPropertyID.CustomizationSoftwareVersion] = new CustomizationSoftwareProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.Name] = new GenericPenNameProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.Time] = new GenericPenTimeProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.BtOn] = new ApcBtOnProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.BtDisc] = new ApcDiscAllowedProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.Phone] = new GenericPenUserPhoneProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.Email] = new GenericPenUserEmailProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.ProductName] = new GenericPenProductNameProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.WakeUpTime] = new ApcWakeUpProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.Hardware] = new HardwareProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.ApplicationSoftware] = new ApplicationSoftwareProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.ParameterSoftware] = new ParameterSoftwareProperty();
+			_penProperties[InternalPenType.ApcPen][InternalPropertyID.CustomizationSoftware] = new CustomizationSoftwareProperty();
 			
 
 			//Quabenor pen properties
-			_penProperties[InternalPenType.Quabenor] = new Dictionary<InternalPropertyID, IProperty>();
+			_penProperties[InternalPenType.QuabenorPen] = new Dictionary<InternalPropertyID, IProperty>();
 			
-			_penProperties[InternalPenType.Quabenor][InternalPropertyID.PenName] = new GenericPenNameProperty();
-			_penProperties[InternalPenType.Quabenor][InternalPropertyID.PenTime] = new GenericPenTimeProperty();
-			_penProperties[InternalPenType.Quabenor][InternalPropertyID.UserPhone] = new GenericPenUserPhoneProperty();
-			_penProperties[InternalPenType.Quabenor][InternalPropertyID.UserEmail] = new GenericPenUserEmailProperty();
-			_penProperties[InternalPenType.Quabenor][InternalPropertyID.ProductName] = new GenericPenProductNameProperty();
+			_penProperties[InternalPenType.QuabenorPen][InternalPropertyID.Name] = new GenericPenNameProperty();
+			_penProperties[InternalPenType.QuabenorPen][InternalPropertyID.Time] = new GenericPenTimeProperty();
+			_penProperties[InternalPenType.QuabenorPen][InternalPropertyID.Phone] = new GenericPenUserPhoneProperty();
+			_penProperties[InternalPenType.QuabenorPen][InternalPropertyID.Email] = new GenericPenUserEmailProperty();
+			_penProperties[InternalPenType.QuabenorPen][InternalPropertyID.ProductName] = new GenericPenProductNameProperty();
 			// Only Quabenor has License; asking any other type for it throws the
 			// unsupported-function fault.
-			_penProperties[InternalPenType.Quabenor][InternalPropertyID.License] = new QuabenorPenLicenseProperty();
+			_penProperties[InternalPenType.QuabenorPen][InternalPropertyID.LicenseKey] = new QuabenorPenLicenseProperty();
 		}
 
 		public static PropertyFactory Instance
@@ -109,10 +109,10 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 			// A missing pen type and a missing property raise the same fault, so callers cannot
 			// tell them apart.
 			if (!_penProperties.ContainsKey(type))
-				throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_UNSUPPORTED_FUNCTION);
+				throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
 			
 			if (!_penProperties[type].ContainsKey(propertyId))
-				throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_UNSUPPORTED_FUNCTION);
+				throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
 			
 			return _penProperties[type][propertyId];
 		}

@@ -22,8 +22,8 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 			_virtualPenMappings = new Dictionary<InternalPenType, InternalPenType>();
 			
 			// The mapping is one step: the type GetRealEquivalent returns is not checked again.
-			_virtualPenMappings[InternalPenType.PanbitEvmetix] = InternalPenType.Evmetix;
-			_virtualPenMappings[InternalPenType.AdpenEvmetix] = InternalPenType.Evmetix;
+			_virtualPenMappings[InternalPenType.TigerPen] = InternalPenType.LivePen2;
+			_virtualPenMappings[InternalPenType.ProfessionalPen] = InternalPenType.LivePen2;
 		}
 
 		public static VirtualPens Instance

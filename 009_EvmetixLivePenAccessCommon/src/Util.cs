@@ -56,6 +56,12 @@ namespace Evmetix.Live.PenAccess.Common
             return native_utf8;
         }
 
+        internal static void RemoveTempFolder(string folder)
+        {
+            if (System.IO.Directory.Exists(folder))
+                System.IO.Directory.Delete(folder, true);
+        }
+
         internal static bool IsDefaultId(string id)
         {
             return id == "AAA-AAA-AAA-AA";

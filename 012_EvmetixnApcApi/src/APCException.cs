@@ -33,18 +33,18 @@ namespace Evmetix.nApcApi
         public static void RaiseIfNotSucceeded(int result)
         {
             // Only the exact no-error code passes. Any other value, positive or negative, throws.
-            if (result != (int)PENSDK_ERROR.PENSDK_ERROR_NO_ERROR)
+            if (result != (int)PENSDK_ERROR.PENSDK_OK)
             {
                 throw new APCException(GetApcError(result));
             }
         }
 
         //Returns the APCError Enum from an error code int value.
-        //Error code is set to PENSDK_ERROR_LAST if no error code match is found.
+        //Error code is set to PENSDK_UNDEFINED_ERROR if no error code match is found.
         //------------------------------------------------------------------------------
         internal static PENSDK_ERROR GetApcError(int errorCode)
         {
-            PENSDK_ERROR apcFaultError = PENSDK_ERROR.PENSDK_ERROR_LAST;
+            PENSDK_ERROR apcFaultError = PENSDK_ERROR.PENSDK_UNDEFINED_ERROR;
 
             try
             {

@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 
 namespace Evmetix.nApcApi
 {
-    internal static class ApcApiInternalCAPI
+    internal static partial class ApcApiInternalCAPI
     {
         /// <summary>
         /// Given without an extension, so the platform loader resolves the library by its normal

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Evmetix.Live.PenAccess.Common;
+using Evmetix.Live.PenAccess.Common.Logging;
 
 namespace Evmetix.Live.PenAccess.Client {
     internal class PenEvents {
