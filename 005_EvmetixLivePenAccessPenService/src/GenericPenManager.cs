@@ -76,8 +76,8 @@ namespace Evmetix.Live.PenAccess.PenService
 			_penDrivers = new Dictionary<InternalPenType, IPenDriver>();
 			_dumbPenDrivers = new Dictionary<InternalPenType, IPenDriver>();
 
-			_dumbPenDrivers.Add(InternalPenType.AthenaPenBlue, new AthenaPenDriver());
-		    _dumbPenDrivers.Add(InternalPenType.PafApcPenBlue, new PafApcPenDriver());
+			_dumbPenDrivers.Add(InternalPenType.LivePen2, new AthenaPenDriver());
+		    _dumbPenDrivers.Add(InternalPenType.ApcPen, new PafApcPenDriver());
 		    _dumbPenDrivers.Add(InternalPenType.QuabenorPen, new QuabenorPenDriver());
 
 			// Subscribe to the pen drivers

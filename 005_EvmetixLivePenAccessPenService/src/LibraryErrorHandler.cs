@@ -1,7 +1,7 @@
 /*
  * Turns exceptions that escape a WCF operation into one fault shape for the client. A
  * FaultException goes out unchanged, and any other exception is replaced by a ServiceFault that
- * carries LIBRARY_ERROR.Error.
+ * carries LIBRARY_ERROR.PAF_UNDEFINED_ERROR.
  */
 using System;
 using System.ServiceModel.Dispatcher;
@@ -22,7 +22,7 @@ namespace Evmetix.Live.PenAccess.PenService
             if (error is FaultException)
                 return;
 
-            FaultException exception = new FaultException<ServiceFault>(new ServiceFault(LIBRARY_ERROR.Error));
+            FaultException exception = new FaultException<ServiceFault>(new ServiceFault(LIBRARY_ERROR.PAF_UNDEFINED_ERROR));
             MessageFault messageFault = exception.CreateMessageFault();
 
             fault = System.ServiceModel.Channels.Message.CreateMessage(version, messageFault, exception.Action);

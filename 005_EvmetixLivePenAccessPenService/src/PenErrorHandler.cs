@@ -81,15 +81,15 @@ namespace Evmetix.Live.PenAccess.PenService
             }
             else if (error.GetType() == typeof(System.ArgumentException))
             {
-                ex = ErrorFactory.CreateFaultException(PEN_ERROR.ERR_INVALID_PARAMETER, error);
+                ex = ErrorFactory.CreateFaultException(PEN_ERROR.PAF_INVALIDPARAMETER, error);
             }
             else if (error is System.NotSupportedException)
             {
-                ex = ErrorFactory.CreateFaultException(PEN_ERROR.ERR_OPERATION_NOTSUPPORTED, error);
+                ex = ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED, error);
             }
             else
             {
-                ex = ErrorFactory.CreateFaultException(PEN_ERROR.ERR_UNEXPECTED_ERROR, error);
+                ex = ErrorFactory.CreateFaultException(PEN_ERROR.PAF_UNDEFINED_ERROR, error);
             }
             PAFLogger.Info(string.Format("Exception {0} mapped to {1}", error, ex));
             return ex;
@@ -100,55 +100,49 @@ namespace Evmetix.Live.PenAccess.PenService
             // The cast cannot give null here, because ProceedException calls this only after an is
             // check for the same type.
             Evmetix.GenericPenInterfaces.PenException pe = error as Evmetix.GenericPenInterfaces.PenException;
-            PEN_ERROR result = PEN_ERROR.ERR_UNEXPECTED_ERROR;
+            PEN_ERROR result = PEN_ERROR.PAF_UNDEFINED_ERROR;
             switch (pe.ErrorCode)
             {
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_TARGET_NOT_FOUND:
-                    result = PEN_ERROR.ERR_TARGET_NOT_FOUND;
+                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PENSDK_UNDEFINED_ERROR:
+                    result = PEN_ERROR.PAF_PEN_SPECIFIC_ERROR;
                     break;
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_GENERAL_ERROR:
-                    result = PEN_ERROR.ERR_GENERAL_PEN_ERROR;
+                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PENSDK_INVALIDPARAMETER:
+                    result = PEN_ERROR.PAF_INVALIDPARAMETER;
                     break;
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_BAD_PARAMETER:
-                    result = PEN_ERROR.ERR_INVALID_PARAMETER;
+                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PENSDK_FAIL:
+                    result = PEN_ERROR.PAF_FAIL;
                     break;
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_OPERATION_FAILED:
-                    result = PEN_ERROR.ERR_OPERATION_FAILED;
+                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PENSDK_PENNOTCONNECTED:
+                    result = PEN_ERROR.PAF_PENNOTCONNECTED;
                     break;
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_NOT_CONNECTED:
-                    result = PEN_ERROR.ERR_NOT_CONNECTED;
+                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PENSDK_PENOPERATIONNOTSUPPORTED:
+                    result = PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED;
                     break;
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_DISCONNECTED:
-                    result = PEN_ERROR.ERR_DISCONNECTED_DURING_OPERATION;
-                    break;
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_OPERATION_NOT_SUPPORTED:
-                    result = PEN_ERROR.ERR_OPERATION_NOTSUPPORTED;
-                    break;
-                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PCSDK_BUSY:
-                    result = PEN_ERROR.ERR_SYSTEM_BUSY;
+                case Evmetix.GenericPenInterfaces.PENSDK_ERROR.PENSDK_PAGETRANSACTIONALREADYSTARTED:
+                    result = PEN_ERROR.PAF_ALREADYINPROGRESS;
                     break;
             }
-            // Codes not listed keep ERR_UNEXPECTED_ERROR; for example, PCSDK_BUSY becomes
-            // ERR_SYSTEM_BUSY.
+            // Codes not listed keep PAF_UNDEFINED_ERROR; for example, PENSDK_PAGETRANSACTIONALREADYSTARTED
+            // becomes PAF_ALREADYINPROGRESS.
             return ErrorFactory.CreateFaultException(result, error);
         }
 
         internal FaultException ProceedAthenaException(System.Exception error)
         {
-            PEN_ERROR result = PEN_ERROR.ERR_UNEXPECTED_ERROR;
+            PEN_ERROR result = PEN_ERROR.PAF_UNDEFINED_ERROR;
             // Exact-type comparisons mean that a subclass of any of these types skips every branch
             // and stays ERR_UNEXPECTED_ERROR.
             if (error.GetType() == typeof(Evmetix.Live.FirmwareUtil.Exceptions.FirmwarePackageException))
             {
-                result = PEN_ERROR.ERR_BAD_FIRMWARE_PACKAGE;
+                result = PEN_ERROR.PAF_FIRMWARENOTVALID;
             }
             else if (error.GetType() == typeof(Evmetix.Live.PenDriver.Exceptions.InvalidOperationException))
             {
-                result = PEN_ERROR.ERR_OPERATION_FAILED;
+                result = PEN_ERROR.PAF_FAIL;
             }
             else if (error.GetType() == typeof(Evmetix.Live.PenDriver.Exceptions.OperationAbortedException))
             {
-                result = PEN_ERROR.ERR_OPERATION_ABORTEDERROR;
+                result = PEN_ERROR.PAF_ABORTED;
             }
             else if (error.GetType() == typeof(Evmetix.Live.PenDriver.Exceptions.PenException))
             {
@@ -157,18 +151,18 @@ namespace Evmetix.Live.PenAccess.PenService
                 // "Device Disconnected" becomes ERR_GENERAL_PEN_ERROR.
                 if (error.Message.Contains("device disconnected") || error.Message.Contains("no longer connected"))
                 {
-                    result = PEN_ERROR.ERR_DISCONNECTED_DURING_OPERATION;
+                    result = PEN_ERROR.PAF_PENNOTCONNECTED;
                 }
                 else
                 {
-                    result = PEN_ERROR.ERR_GENERAL_PEN_ERROR;
+                    result = PEN_ERROR.PAF_PEN_SPECIFIC_ERROR;
                 }
             }
             else if (error.GetType() == typeof(Evmetix.Live.PenDriver.Exceptions.UnexpectedException))
             {
                 // Gives the same code as the default, as an explicit match for this exception
                 // type.
-                result = PEN_ERROR.ERR_UNEXPECTED_ERROR;
+                result = PEN_ERROR.PAF_UNDEFINED_ERROR;
             }
             return ErrorFactory.CreateFaultException(result, error);
         }

@@ -108,6 +108,15 @@ namespace Evmetix.Live.PenAccess.PenService
             Disconnected -= new PenEventDelegate(callback.PenDisconnected);
             Notified -= new PenSpecificEventDelegate(callback.PenNotified);
         }
+
+        // A subscriber whose channel closes without unsubscribing stops getting events.
+        private void ObjClosed(object sender, EventArgs e)
+        {
+            var callback = (IPenConnectEventCallbacks)sender;
+            Connected -= new PenEventDelegate(callback.PenConnected);
+            Disconnected -= new PenEventDelegate(callback.PenDisconnected);
+            Notified -= new PenSpecificEventDelegate(callback.PenNotified);
+        }
         #endregion
 
         // Called from driver.

@@ -10,12 +10,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evmetix.Live.PenAccess.LibraryLogic;
-using Evmetix.Live.PenAccess.Common.ServiceException;
 using Evmetix.Live.PenAccess.Common;
 using Evmetix.Live.PenAccess.Common.Logging;
 using System.ServiceModel;
 using System.ServiceModel.Description;
-using Evmetix.Live.PenDriver.Pen;
 
 namespace Evmetix.Live.PenAccess.PenService
 {

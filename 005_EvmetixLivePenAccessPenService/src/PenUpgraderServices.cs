@@ -76,7 +76,7 @@ namespace Evmetix.Live.PenAccess.PenService
             }
             else
             {
-                throw ErrorFactory.CreateFaultException(PEN_ERROR.PEN_ERROR_INVALID_PARAM);
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
         }
 
@@ -108,21 +108,21 @@ namespace Evmetix.Live.PenAccess.PenService
                 newServiceUrl = PenServiceManager.Instance.GenericPenServices.CreateService(upgradedPen);
 
             }
-            catch (PenException dde)
+            catch (Evmetix.Live.PenDriver.Exceptions.PenException dde)
             {
                 if (dde.Message == "Invalid operation, device disconnected.")
                 {
                     PAFLogger.Error("PenUpgraderContractImpl.Upgrade: Pen dissconnected during upgrade");
                     PenServiceManager.Instance.GenericPenServices.CloseService(_penServiceUrl);
                 }
-                var faultException = new FaultException<ServiceFault>(new ServiceFault(PEN_ERROR.PEN_ERROR_UNACCEPTABLE_FORMAT), String.Format("Upgrade failed due to exception: {0}", dde.Message));
+                var faultException = new FaultException<ServiceFault>(new ServiceFault(PEN_ERROR.PAF_FIRMWARENOTVALID), String.Format("Upgrade failed due to exception: {0}", dde.Message));
                 throw faultException;
             }
 
             catch (Exception e)
             {
                 PAFLogger.Error("PenUpgraderContractImpl.Upgrade", e);
-                var faultException = new FaultException<ServiceFault>(new ServiceFault(PEN_ERROR.PEN_ERROR_UNACCEPTABLE_FORMAT), String.Format("Upgrade failed due to exception: {0}", e.Message));
+                var faultException = new FaultException<ServiceFault>(new ServiceFault(PEN_ERROR.PAF_FIRMWARENOTVALID), String.Format("Upgrade failed due to exception: {0}", e.Message));
                 throw faultException;
             }
             finally
@@ -160,7 +160,7 @@ namespace Evmetix.Live.PenAccess.PenService
             var upgradeOp = pen as IUpgradeOperation;
             if (upgradeOp == null)
             {
-                PenErrorHandler.Throw(PEN_ERROR.PEN_ERROR_NOT_SUPPORTED);
+                PenErrorHandler.Throw(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
             _penUpgrader = upgradeOp.CreateUpgrader();
             PAFLogger.Info("PenUpgraderContractImpl.CreateUpgrader: Upgrader created");

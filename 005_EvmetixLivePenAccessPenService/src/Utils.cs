@@ -9,7 +9,7 @@ namespace Evmetix.Live.PenAccess.PenService
         {
             if (operationInterface == null)
             {
-                PenErrorHandler.Throw(PEN_ERROR.PEN_ERROR_NOT_SUPPORTED);
+                PenErrorHandler.Throw(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
             }
         }
     }

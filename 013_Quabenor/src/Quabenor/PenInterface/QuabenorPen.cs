@@ -93,7 +93,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
         }
 
@@ -108,7 +108,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
         }
 
@@ -126,7 +126,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
         }
 
@@ -142,7 +142,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
         }
 
@@ -163,7 +163,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
         }
 
@@ -317,7 +317,7 @@ namespace Quabenor.PenInterface
             foreach (string address in addresses)
             {
                 if (IsRestrictedSegment(toPageAddressUlong(address)))
-                    throw new PenException(PENSDK_ERROR.ERROR_TIMEOUT, "Some strokes are restricted. Please activate the pen first");
+                    throw new PenException(PENSDK_ERROR.PENSDK_LICENSE_IS_REQUIRED, "Some strokes are restricted. Please activate the pen first");
             }
         }
 
@@ -372,7 +372,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
             finally {
                 UnlockPen();
@@ -471,7 +471,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
 
         }
@@ -565,7 +565,7 @@ namespace Quabenor.PenInterface
                 catch (SdkPenNotFound e)
                 {
                     parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                    throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                    throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
                 }
 
                 List<byte> data = new List<byte>();
@@ -605,7 +605,7 @@ namespace Quabenor.PenInterface
             catch (SdkPenNotFound e)
             {
                 parent.m_Smartpens_SmartpenDetachNormalEvent(pen);
-                throw new PenException(PENSDK_ERROR.ERROR_OUT_OF_RANGE, e.Message);
+                throw new PenException(PENSDK_ERROR.PENSDK_PENNOTCONNECTED, e.Message);
             }
         }
 
@@ -864,7 +864,7 @@ namespace Quabenor.PenInterface
                 return;
             }
             log.WriteLine("Failure to install valid license in pen");
-            throw new PenException(PENSDK_ERROR.ERROR_GENERIC, "Failed to activate the pen");
+            throw new PenException(PENSDK_ERROR.PENSDK_FAIL, "Failed to activate the pen");
         }
 
         #endregion

@@ -1,0 +1,28 @@
+using System;
+using System.Threading;
+using Evmetix.Live.PenAccess.Common;
+
+namespace Evmetix.Live.PenAccess.PenService
+{
+    internal static class Program
+    {
+        /// <summary>
+        /// Hosts the library and diagnostic services until Ctrl+C.
+        /// </summary>
+        private static void Main()
+        {
+            var library = PafService.StartLibraryService();
+            var diagnostics = PafService.StartDiagnosticService();
+            Console.WriteLine("Pen service is running at " + ServiceSettings.Instance.LibrayUrl + ". Press Ctrl+C to stop.");
+
+            var stop = new ManualResetEvent(false);
+            Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+            stop.WaitOne();
+
+            if (diagnostics != null)
+                diagnostics.Close();
+            library.Close();
+            PafService.StopDrivers();
+        }
+    }
+}
