@@ -83,7 +83,7 @@ namespace Evmetix.Live.PenAccess.Client
         /// <param name="url">An absolute address to pen service</param>
         /// <param name="eventTarget">A callback interface</param>
         /// <returns>A reference to the ChannelFactory</returns>
-      public DuplexChannelFactory<IGenericPenContractAsync> CreatePenFactory(string url, IProgressCallback eventTarget)
+      public DuplexChannelFactory<IGenericPenContractAsync> CreatePenFactory(string url, Common.IProgressCallback eventTarget)
       {
          DuplexChannelFactory<IGenericPenContractAsync> result = null;
          try
@@ -106,7 +106,7 @@ namespace Evmetix.Live.PenAccess.Client
       /// Same steps as CreatePenFactory, but a failure is logged and null is returned instead of
       /// the exception being thrown.
       /// </summary>
-      public DuplexChannelFactory<IPenUpgraderContractAsync> CreatePenUpgraderFactory(string url, IProgressCallback eventTarget)
+      public DuplexChannelFactory<IPenUpgraderContractAsync> CreatePenUpgraderFactory(string url, Common.IProgressCallback eventTarget)
       {
           DuplexChannelFactory<IPenUpgraderContractAsync> result = null;
           try

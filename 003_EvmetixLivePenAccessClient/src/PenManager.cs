@@ -19,57 +19,6 @@ using System.Reflection;
 namespace Evmetix.Live.PenAccess.Client
 {
     /// <summary>
-    /// Delegate for new pen connections.
-    /// </summary>
-    /// <param name="pen">The pen that just connected.</param>
-    public delegate void PenConnectedDelegate(IPen pen);
-
-    /// <summary>
-    /// Delegate for disconnects.
-    /// </summary>
-    /// <param name="pen">The pen that just got disconnected.</param>
-    public delegate void PenDisconnectedDelegate(IPen pen);
-
-    /// <summary>
-    /// Delegate for a notification that the pen has been updated.
-    /// <para>
-    /// Pens can be extended at runtime with more functionality.
-    /// For example, on a normal digital pen, you may later upgrade it with Bluetooth capabilities.
-    /// When the Bluetooth functionality is detected, this event will be thrown.
-    /// </para>
-    /// </summary>
-    /// <param name="pen">The pen that just got updated.</param>
-    public delegate void PenUpdatedDelegate(IPen pen);
-
-    /// <summary>
-    /// Delegate for token events sent between host (PC) and pen.
-    /// </summary>
-    /// <param name="pen">The pen that sent (or received) the data.</param>
-    /// <param name="type">An indicator specifying which kind of data was received. It can be for example data sent from the card inserted in the pen, or data sent via Bluetooth.</param>
-    /// <param name="data">The string data.</param>
-    /// <seealso cref="IPen.SendData(DataSend.Card, byte[])"/>
-    /// <seealso cref="IPen.SendData(DataSend.Bluetooth, byte[])"/>
-    /// <seealso cref="PenNotificationBinaryDelegate"/>
-    public delegate void PenNotificationDelegate(IPen pen, NotifyType type, string data);
-
-    /// <summary>
-    /// Delegate for token events sent between host (PC) and pen.
-    /// </summary>
-    /// <param name="pen">The pen that sent (or received) the data.</param>
-    /// <param name="data">The data from the pen.</param>
-    /// <seealso cref="IPen.SendData(DataSend.Card, byte[])"/>
-    /// <seealso cref="IPen.SendData(DataSend.Bluetooth, byte[])"/>
-    /// <seealso cref="PenNotificationDelegate"/>
-    public delegate void PenNotificationBinaryDelegate(IPen pen, byte[] data);
-
-    /// <summary>
-    /// Delegate for errornous pen connections.
-    /// <para>For errornous pens, only <see cref="IPen.GetError"/>, <see cref="IPen.GetId"/>, <see cref="IPen.Reset"/>, <see cref="IErrorPen.GetFirmwareVersion"/>, <see cref="IErrorPen.GetManufactureId"/> works from the pen object in the event argument.</para>
-    /// </summary>
-    /// <param name="pen">The errornous pen that has connected.</param>
-    public delegate void MalfunctionedPenConnectedDelegate(IErrorPen pen);
-
-    /// <summary>
     /// PenManager, mainly for handling pen connections and token communication.
     /// </summary>
     /// <seealso cref="IPenUser"/>

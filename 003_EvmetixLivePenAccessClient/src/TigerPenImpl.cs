@@ -6,18 +6,18 @@ using System.IO;
 namespace Evmetix.Live.PenAccess.Client
 {
     internal class TigerPenImpl 
-        : Evmetix.Live.PenAccess.Common.IPen, 
-            Evmetix.Live.PenAccess.Common.IPenProperties,
-            Evmetix.Live.PenAccess.Common.IPenUpgradeable,
-            Evmetix.Live.PenAccess.Common.ILowLevelPen,
-            Evmetix.Live.PenAccess.Common.IPenMaintenance,
-            Evmetix.Live.PenAccess.Common.IErrorPen,
-            Evmetix.Live.PenAccess.Common.IPenConnection,
+        : IPen, 
+            IPenProperties,
+            IPenUpgradeable,
+            ILowLevelPen,
+            IPenMaintenance,
+            IErrorPen,
+            IPenConnection,
             Evmetix.Live.PenAccess.Common.IProgressCallback,
-            Evmetix.Live.PenAccess.Common.IPenHardwareLocation,
-            Evmetix.Live.PenAccess.Common.IPenNotifications,
-            Evmetix.Live.PenAccess.Common.IPenPatternLicense,
-            Evmetix.Live.PenAccess.Common.IPenArchiveInfo
+            IPenHardwareLocation,
+            IPenNotifications,
+            IPenPatternLicense,
+            IPenArchiveInfo
     {
         private static PropertyID[] _supportedProperies =
         {

@@ -244,12 +244,12 @@ namespace Evmetix.Live.PenAccess.Client
         }
 
         //  IPenStrokes
-        public void GetStrokes(Evmetix.Live.PenAccess.Common.EndGetStrokes callback, Object customObject)
+        public void GetStrokes(EndGetStrokes callback, Object customObject)
         {
             _iPenStrokesImpl.GetStrokes(callback, customObject);
         }
 
-        public Evmetix.Live.PenAccess.Common.IPenData[] GetStrokes()
+        public IPenData[] GetStrokes()
         {
             return _iPenStrokesImpl.GetStrokes();
         }
@@ -324,7 +324,7 @@ namespace Evmetix.Live.PenAccess.Client
             return _iLowLevelPenImpl.Get(id);
         }
 
-        public void Get(string id, Evmetix.Live.PenAccess.Common.EndGet callback, Object customObject)
+        public void Get(string id, EndGet callback, Object customObject)
         {
             _iLowLevelPenImpl.Get(id, callback, customObject);
         }
@@ -334,7 +334,7 @@ namespace Evmetix.Live.PenAccess.Client
             _iLowLevelPenImpl.Set(id, data);
         }
 
-        public void Set(string id, System.IO.Stream data, Evmetix.Live.PenAccess.Common.EndSet callback, Object customObject)
+        public void Set(string id, System.IO.Stream data, EndSet callback, Object customObject)
         {
             _iLowLevelPenImpl.Set(id, data, callback, customObject);
         }
