@@ -15,8 +15,8 @@ namespace Evmetix.Live.PenAccess.Common
         private ServiceSettings()
         {
             LibrayUrl = Read("LibraryUrl", "net.tcp://127.0.0.1:8731/PenAccessFramework/Library");
-            DiagUrl = Read("DiagUrl", "net.tcp://127.0.0.1:8731/PenAccessFramework/Diagnostics");
-            PenUrl = Read("PenUrl", "net.tcp://127.0.0.1:8731/PenAccessFramework/Pen");
+            DiagUrl = Read("DiagUrl", "net.tcp://127.0.0.1:8732/PenAccessFramework/Diagnostics");
+            PenUrl = Read("PenUrl", "net.tcp://127.0.0.1:8733/PenAccessFramework/Pen");
             var pipe = new PipeBindingFactory();
             _bindingFactory = LibrayUrl.StartsWith(pipe.GetUrlHead()) ? (IBindingFactory)pipe : new NetTcpBindingFactory();
         }
