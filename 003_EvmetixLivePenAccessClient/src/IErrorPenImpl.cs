@@ -19,7 +19,7 @@ namespace Evmetix.Live.PenAccess.Client
             {
                 return PEN_ERROR.DECRYPTION_FAILED;
             }
-            return PEN_ERROR.NONE;
+            return PEN_ERROR.PAF_SUCCESS;
         }
 
         public ulong GetPenSpecificError()
@@ -34,7 +34,7 @@ namespace Evmetix.Live.PenAccess.Client
             ILowLevelPen lowLevelPen = _pen as ILowLevelPen;
             if (lowLevelPen == null)
             {
-                return PEN_ERROR.GENERIC_ERROR;
+                return PEN_ERROR.PAF_FAIL;
             }
 
             try

@@ -18,7 +18,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (id == null)
             {
-              throw new PenException(PEN_ERROR.INVALID_PARAMETER);              
+              throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);              
             }
             
             IntPtr dataNative;
@@ -64,7 +64,7 @@ namespace Evmetix.Live.PenAccess.Client
             {
                 if(id == null)
                 {
-                    throw new PenException(PEN_ERROR.INVALID_PARAMETER);
+                    throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
                 }
 
                 byte[] managed = new byte[data.Length];

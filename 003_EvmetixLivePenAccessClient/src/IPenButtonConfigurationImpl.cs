@@ -10,7 +10,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (!HasButton(button))
             {
-                throw new PenException(PEN_ERROR.INVALID_PARAMETER);
+                throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
 
             return ButtonConfiguration.FEATURE_ON_NOT_PRESSED_DOWN;
@@ -25,7 +25,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (!HasButton(button))
             {
-                throw new PenException(PEN_ERROR.INVALID_PARAMETER);
+                throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
         }
 

@@ -243,7 +243,7 @@ namespace Evmetix.Live.PenAccess.Client
 		{
 			if(pen != null)
 				return pen;
-			throw new PenException(PEN_ERROR.NOT_SUPPORTED);
+			throw new PenException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
 		}
    	}
 }

@@ -22,7 +22,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (HasProperty(propertyId) == false)
             {
-                throw new PenException(PEN_ERROR.PEN_ERROR_INVALID_PARAMETER);
+                throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
 
             if (_btAddress != null && propertyId == PropertyID.BT_ADDRESS)
@@ -44,7 +44,7 @@ namespace Evmetix.Live.PenAccess.Client
                     return epochStartPenTime.AddMilliseconds(timeAsMs);
 
                 case PropertyID.IS_SHIPPED:
-                    throw new PenException(PEN_ERROR.PEN_ERROR_OPERATION_NOT_SUPPORTED);
+                    throw new PenException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
 
                 case PropertyID.BT_RADIO_STATE:
                     bool btRadioState;
@@ -123,12 +123,12 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (value == null)
             {
-                throw new PenException(PEN_ERROR.PEN_ERROR_INVALID_PARAMETER);
+                throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
 
             if (HasProperty(propertyId) == false)
             {
-                throw new PenException(PEN_ERROR.PEN_ERROR_INVALID_PARAMETER);
+                throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
 
             PenPropertyChecker.CheckPropertyType(propertyId, value);
@@ -186,7 +186,7 @@ namespace Evmetix.Live.PenAccess.Client
                 case PropertyID.IS_MULTIPLE:
                     PropertyUnion isMultipleUnion = new PropertyUnion();
                     isMultipleUnion.BoolVal = (bool)value;
-                    PenException.RaiseIfNotSucceeded(InternalCAPI.PenLibrarySetProperty(_identity.GetNativeHandle(), PenPropertyNative.PEN_PROPERTY_IS_MULTIPLE, isMultipleUnion, PenPropertyType.PEN_PROPERTYTYPE_BOOL));
+                    PenException.RaiseIfNotSucceeded(InternalCAPI.PenLibrarySetProperty(_identity.GetNativeHandle(), PenPropertyNative.PEN_PROPERTY_IS_MULTIPLE, isMultipleUnion, PenPropertyType.BoolProperty));
                     break;
 
                 case PropertyID.MUTE_SOUNDS:

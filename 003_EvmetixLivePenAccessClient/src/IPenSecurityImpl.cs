@@ -99,7 +99,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (oldPassword == null || newPassword == null || newPasswordHint == null)
             {
-                throw new PenException(PEN_ERROR.PEN_ERROR_INVALID_PARAMETER);
+                throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
 
             IntPtr newPasswordPtr = IntPtr.Zero;

@@ -92,7 +92,7 @@ namespace Evmetix.Live.PenAccess.Client
 
             if (!isValid)
             {
-                throw new PenException(PEN_ERROR.PEN_ERROR_INVALID_FIRMWARE_FORMAT);
+                throw new PenException(PEN_ERROR.PAF_FIRMWARENOTVALID);
             }
 
             this._fw = new PenFirmwareInfo();
@@ -126,7 +126,7 @@ namespace Evmetix.Live.PenAccess.Client
 
             if (identity == null)
             {
-                throw new PenException(PEN_ERROR.PEN_ERROR_FAILED);
+                throw new PenException(PEN_ERROR.PAF_FAIL);
             }
 
             return identity;
@@ -153,7 +153,7 @@ namespace Evmetix.Live.PenAccess.Client
 
             if (identity == null)
             {
-                throw new PenException(PEN_ERROR.PEN_ERROR_FAILED);
+                throw new PenException(PEN_ERROR.PAF_FAIL);
             }
 
             return identity;

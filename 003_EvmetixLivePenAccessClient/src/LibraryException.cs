@@ -65,21 +65,21 @@ namespace Evmetix.Live.PenAccess.Client
         /// overload wins.
         /// </summary>
         internal LibraryException(CommunicationException error)
-            : base(ErrorUtil.GetDescription(LIBRARY_ERROR.LIBRARY_ERROR_CONNECTION_FAILED), error)
+            : base(ErrorUtil.GetDescription(LIBRARY_ERROR.PAF_COMMUNICATIONERROR), error)
         {
-            this._errorCode = LIBRARY_ERROR.LIBRARY_ERROR_CONNECTION_FAILED;
+            this._errorCode = LIBRARY_ERROR.PAF_COMMUNICATIONERROR;
         }
 
         internal LibraryException(TimeoutException error)
-            : base(ErrorUtil.GetDescription(LIBRARY_ERROR.LIBRARY_ERROR_TIMEOUT), error)
+            : base(ErrorUtil.GetDescription(LIBRARY_ERROR.PAF_SERVICETIMEOUT), error)
         {
-            this._errorCode = LIBRARY_ERROR.LIBRARY_ERROR_TIMEOUT;
+            this._errorCode = LIBRARY_ERROR.PAF_SERVICETIMEOUT;
         }        
 
         internal LibraryException(Exception error)
-            : base(ErrorUtil.GetDescription(LIBRARY_ERROR.LIBRARY_ERROR_UNEXPECTED_ERROR), error)
+            : base(ErrorUtil.GetDescription(LIBRARY_ERROR.PAF_UNDEFINED_ERROR), error)
         {
-            this._errorCode = LIBRARY_ERROR.LIBRARY_ERROR_UNEXPECTED_ERROR;
+            this._errorCode = LIBRARY_ERROR.PAF_UNDEFINED_ERROR;
         }
         /// <summary>
         /// Gets a reason for the exception
@@ -97,5 +97,12 @@ namespace Evmetix.Live.PenAccess.Client
         }       
 
         #endregion
+
+        internal static void RaiseIfNotSucceeded(NativePAFError result)
+        {
+            if (result != NativePAFError.PENLIBRARY_API_OK)
+                throw new LibraryException(new Evmetix.Live.PenAccess.Common.LibraryException(result).ErrorCode);
+        }
+
     }      
 }

@@ -17,7 +17,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             var penLibErrorCode = InternalCAPI.PenLibraryCreatePenManager(out _penManager);
 
-            if (penLibErrorCode != NativePAFError.NATIVE_PAF_SUCCESS)
+            if (penLibErrorCode != NativePAFError.PENLIBRARY_API_OK)
             {
                 Console.WriteLine("Failed to initialize pen manager (service might be stopped...), error code: {0}",
                     penLibErrorCode);
@@ -30,7 +30,7 @@ namespace Evmetix.Live.PenAccess.Client
 
             penLibErrorCode = InternalCAPI.PenLibraryInitPenManager(_penManager);
 
-            if (penLibErrorCode != NativePAFError.NATIVE_PAF_SUCCESS)
+            if (penLibErrorCode != NativePAFError.PENLIBRARY_API_OK)
             {
                 Console.WriteLine("Failed to initialize pen manager (service might be stopped...), error code: {0}",
                     penLibErrorCode);

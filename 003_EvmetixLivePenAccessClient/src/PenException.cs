@@ -55,7 +55,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             // A fault without a ServiceFault detail keeps its own message, is stored as the inner
             // exception, and is reported as UNKNOWN.
-            this._errorCode = PEN_ERROR.UNKNOWN;
+            this._errorCode = PEN_ERROR.PAF_UNDEFINED_ERROR;
         }
 
         /// <summary>
@@ -88,6 +88,12 @@ namespace Evmetix.Live.PenAccess.Client
                 return _serviceException;
             }
             
+        }
+
+        internal static void RaiseIfNotSucceeded(NativePAFError result)
+        {
+            if (result != NativePAFError.PENLIBRARY_API_OK)
+                throw new PenException(new Evmetix.Live.PenAccess.Common.PenException(result).ErrorCode);
         }
 
         #endregion

@@ -61,13 +61,13 @@ namespace Evmetix.Live.PenAccess.Client
 
                 // Clearing the failed instance means the next constructor builds a new PenEvents
                 // and retries initialization instead of reusing the failure.
-                if (initStatus != NativePAFError.InternalNoError)
+                if (initStatus != NativePAFError.PENLIBRARY_API_OK)
                 {
                     // Reset the singleton 
                     _penEvents = null;
 
                     // Throw our exception
-                    throw new LibraryException(initStatus);
+                    throw new Evmetix.Live.PenAccess.Common.LibraryException(initStatus);
                 }
 
                 // These bound methods receive every native event and turn it into this instance's
@@ -445,7 +445,7 @@ namespace Evmetix.Live.PenAccess.Client
                 // A pen reporting an error raises only MalfunctionedPenConnected and returns, so
                 // PenConnected never fires for it. A pen that is not an IErrorPen, or reports
                 // NO_ERROR, takes the normal path.
-                if (errorPen != null && errorPen.GetError() != PEN_ERROR.PEN_ERROR_NO_ERROR)
+                if (errorPen != null && errorPen.GetError() != PEN_ERROR.PAF_SUCCESS)
                 {
                     // The handler is copied to a local before the null check, so a subscriber
                     // removed between the check and the call cannot cause a null invocation. The
@@ -537,18 +537,18 @@ namespace Evmetix.Live.PenAccess.Client
 
                 // Both raises the string event and then the binary event with the same bytes.
                 // Other types go to one event, and unknown values are only logged.
-                if (type == PenNotificationType.Both)
+                if (type == PenNotificationType.Any)
                 {
                     InvokePenNotification(pen, data);
                     InvokePenNotificationBinary(pen, data);
                     return;
                 }
 
-                if (type == PenNotificationType.StringOnly)
+                if (type == PenNotificationType.Json)
                 {
                     InvokePenNotification(pen, data);
                 }
-                else if (type == PenNotificationType.BinaryOnly)
+                else if (type == PenNotificationType.Binary)
                 {
                     InvokePenNotificationBinary(pen, data);
                 }

@@ -62,9 +62,9 @@ namespace Evmetix.Live.PenAccess.Client
                 // carries pidget or memory fields is handled only as a button event. Names are
                 // compared case-sensitively, and the Barrel default is always overwritten, or the
                 // method returns before it is used.
-                PenButton button = PenButton.Barrel;
-                if (notification.Btn == "Erase") button = PenButton.Eraser;
-                else if (notification.Btn == "Barrel") button = PenButton.Barrel;
+                PenButton button = PenButton.btnBarrel;
+                if (notification.Btn == "Erase") button = PenButton.btnErase;
+                else if (notification.Btn == "Barrel") button = PenButton.btnBarrel;
                 else
                 {
                     Common.Logging.PAFLogger.Error(string.Format("Button {0} is not supported in notification json", notification.Btn));

@@ -10,7 +10,7 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (value.GetType() != propertyDictionary[propertyId])
             {
-                throw new PenException(PEN_ERROR.INVALID_PARAMETER);
+                throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
             }
         }
 

@@ -199,7 +199,7 @@ namespace Evmetix.Live.PenAccess.Client
           {
               if(_handles.ContainsKey(nativeHandle) == false)
               {
-                  throw(new PenException(PEN_ERROR.PEN_DISCONNECTED));
+                  throw(new PenException(PEN_ERROR.PAF_PENNOTCONNECTED));
               }
               
               identityString = _handles[nativeHandle];

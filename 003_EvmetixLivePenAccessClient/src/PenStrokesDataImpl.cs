@@ -56,7 +56,7 @@ namespace Evmetix.Live.PenAccess.Client
             PenDataType dataType;
             // A native error is turned into Unknown rather than an exception.
             NativePAFError err = InternalCAPI.PenLibraryGetStrokeDataType(_strokeDataHandle, out dataType);
-            if (err != NativePAFError.InternalNoError)
+            if (err != NativePAFError.PENLIBRARY_API_OK)
             {
                 return PenDataType.Unknown;
             }
@@ -83,7 +83,7 @@ namespace Evmetix.Live.PenAccess.Client
             // Only the size is kept; the data pointer is ignored. A failed native call yields 0,
             // so a zero result can mean either an error or empty data.
             NativePAFError err = InternalCAPI.PenLibraryGetStrokeData(_strokeDataHandle, out rawData, out dataSize);
-            return (err == NativePAFError.InternalNoError) ? dataSize : 0;
+            return (err == NativePAFError.PENLIBRARY_API_OK) ? dataSize : 0;
         }
 
         public string SaveToFile(string filePath)
@@ -122,7 +122,7 @@ namespace Evmetix.Live.PenAccess.Client
             uint count;
 
             // Returns null on a native error instead of an empty array.
-            if (InternalCAPI.PenLibraryGetPageData(_strokeDataHandle, out strings, out count) != NativePAFError.InternalNoError)
+            if (InternalCAPI.PenLibraryGetPageData(_strokeDataHandle, out strings, out count) != NativePAFError.PENLIBRARY_API_OK)
             {
                 return null;
             }

@@ -4,6 +4,7 @@ namespace Evmetix.Live.PenAccess.Common
     {
         Barrel,
         Erase,
-        Notify
+        Notify,
+        FEATURE_ON_NOT_PRESSED_DOWN
     }
 }

@@ -47,6 +47,8 @@ namespace Evmetix.Live.PenAccess.Common
         /// Function call failed
         /// </summary>
         [Description("An undefined error occurred.")]
-        PAF_UNDEFINED_ERROR
+        PAF_UNDEFINED_ERROR,
+        LIBRARY_ERROR_FILE_ACCESS,
+        LIBRARY_ERROR_FILE_NOT_ACCESIBLE
     }
 }

@@ -7,6 +7,7 @@ namespace Evmetix.Live.PenAccess.Common
     {
         Sync,
         PenNotification,
-        UnsupportedPenConnected
+        UnsupportedPenConnected,
+        SendData
     }
 }

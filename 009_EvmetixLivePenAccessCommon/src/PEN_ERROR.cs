@@ -137,6 +137,8 @@ namespace Evmetix.Live.PenAccess.Common
         /// Failure class. A different type of error occurred. Should not be used in the final release
         /// </summary>
         [Description("An undefined error occurred.")]
-        PAF_UNDEFINED_ERROR
+        PAF_UNDEFINED_ERROR,
+        DECRYPTION_FAILED,
+        PEN_ERROR_PROPERTY_OBSOLETE
     }
 }

@@ -6,6 +6,8 @@ namespace Evmetix.Live.PenAccess.Common
     public enum PenButton
     {
         btnBarrel,
-        btnErase
+        btnErase,
+        BACK,
+        NEXT
     }
 }

@@ -28,6 +28,8 @@ namespace Evmetix.Live.PenAccess.Common
         /// <summary>
         /// PAF Pen Data Type Binary
         /// </summary>
-        Binary
+        Binary,
+        PageData,
+        Unknown
     }
 }

@@ -12,6 +12,13 @@ namespace Evmetix.Live.PenAccess.Common
         PropertyApplicationSoftware,
         PropertyParameterSoftware,
         PropertyCustomizationSoftware,
-        PropertyEncryptionEnabled
+        PropertyEncryptionEnabled,
+        PEN_PROPERTY_BTNAME,
+        PEN_PROPERTY_HARDWAREVERSION,
+        PEN_PROPERTY_IS_MASTER,
+        PEN_PROPERTY_IS_MULTIPLE,
+        PEN_PROPERTY_NETNAME,
+        PEN_PROPERTY_OWNER,
+        PEN_PROPERTY_SYSTEMIDENTITY
     }
 }

@@ -47,6 +47,27 @@ namespace Evmetix.Live.PenAccess.Common
         /// <summary>
         /// Live Product Code 700 series Kitty pen supporting T mode
         /// </summary>
-        AP702
+        AP702,
+        ATHENA,
+        AX3,
+        AX4,
+        CAPPS,
+        CONVERGENCE,
+        ConvergencePen,
+        ENTERPRISE,
+        EVMETIX_DOT,
+        EVMETIX_DOT_GROUPMASTER,
+        EnterprisePen,
+        GALILEO,
+        Galileo,
+        PROFESSIONAL,
+        Professional,
+        TD50_Tiger,
+        TIGER,
+        ULTIMATE,
+        ULTIMATE_FINGER,
+        ULTIMATE_K,
+        ULTIMATE_LARGE_MEMORY,
+        ULTIMATE_M
     }
 }

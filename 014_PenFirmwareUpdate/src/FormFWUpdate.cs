@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Evmetix.Live.PenAccess.Client;
 using Evmetix.Live.PenAccess.Common;
+using PenException = Evmetix.Live.PenAccess.Client.PenException;
 using PenFirmwareUpdate.Properties;
 
 namespace PenFirmwareUpdate

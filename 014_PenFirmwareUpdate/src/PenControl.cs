@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Evmetix.Live.PenAccess.Client;
 using Evmetix.Live.PenAccess.Common;
+using PenException = Evmetix.Live.PenAccess.Client.PenException;
 
 namespace PenFirmwareUpdate {
 	class PenControl {
@@ -82,7 +83,7 @@ namespace PenFirmwareUpdate {
 					_battery_status = pen.GetBatteryStatus();
 				}
 			} catch (PenException ex) {
-				if (ex.ErrorCode != PEN_ERROR.PEN_NOT_CONNECTED) {
+				if (ex.ErrorCode != PEN_ERROR.PAF_PENNOTCONNECTED) {
 					System.Windows.Forms.MessageBox.Show("Error message:" + System.Environment.NewLine + ex.Message +
 						System.Environment.NewLine + System.Environment.NewLine +
 						"Stack trace" + System.Environment.NewLine + ex.StackTrace);
@@ -108,7 +109,7 @@ namespace PenFirmwareUpdate {
 
 				pen_properties = null;
 			} catch (PenException ex) {
-				if (ex.ErrorCode != PEN_ERROR.PEN_NOT_CONNECTED) {
+				if (ex.ErrorCode != PEN_ERROR.PAF_PENNOTCONNECTED) {
 					System.Windows.Forms.MessageBox.Show("Error message:" + System.Environment.NewLine + ex.Message +
 						System.Environment.NewLine + System.Environment.NewLine +
 						"Stack trace" + System.Environment.NewLine + ex.StackTrace);
@@ -127,7 +128,7 @@ namespace PenFirmwareUpdate {
 					_swversion = pen.GetFirmareVersion();
 				}
 			} catch (PenException ex) {
-				if (ex.ErrorCode != PEN_ERROR.PEN_NOT_CONNECTED) {
+				if (ex.ErrorCode != PEN_ERROR.PAF_PENNOTCONNECTED) {
 					System.Windows.Forms.MessageBox.Show("Error message:" + System.Environment.NewLine + ex.Message +
 						System.Environment.NewLine + System.Environment.NewLine +
 						"Stack trace" + System.Environment.NewLine + ex.StackTrace);
@@ -148,7 +149,7 @@ namespace PenFirmwareUpdate {
 					_id = pen.GetId();
 				}
 			} catch (PenException ex) {
-				if (ex.ErrorCode != PEN_ERROR.PEN_NOT_CONNECTED) {
+				if (ex.ErrorCode != PEN_ERROR.PAF_PENNOTCONNECTED) {
 					System.Windows.Forms.MessageBox.Show("Error message:" + System.Environment.NewLine + ex.Message +
 						System.Environment.NewLine + System.Environment.NewLine +
 						"Stack trace" + System.Environment.NewLine + ex.StackTrace);
@@ -170,7 +171,7 @@ namespace PenFirmwareUpdate {
 
 				pen_properties = null;
 			} catch (PenException ex) {
-				if (ex.ErrorCode != PEN_ERROR.PEN_NOT_CONNECTED) {
+				if (ex.ErrorCode != PEN_ERROR.PAF_PENNOTCONNECTED) {
 					System.Windows.Forms.MessageBox.Show("Error message:" + System.Environment.NewLine + ex.Message +
 						System.Environment.NewLine + System.Environment.NewLine +
 						"Stack trace" + System.Environment.NewLine + ex.StackTrace);
@@ -190,7 +191,7 @@ namespace PenFirmwareUpdate {
 
 				pen_properties = null;
 			} catch (PenException ex) {
-				if (ex.ErrorCode != PEN_ERROR.PEN_NOT_CONNECTED) {
+				if (ex.ErrorCode != PEN_ERROR.PAF_PENNOTCONNECTED) {
 					System.Windows.Forms.MessageBox.Show("Error message:" + System.Environment.NewLine + ex.Message +
 						System.Environment.NewLine + System.Environment.NewLine +
 						"Stack trace" + System.Environment.NewLine + ex.StackTrace);
@@ -224,7 +225,7 @@ namespace PenFirmwareUpdate {
 
 				return pen_properties;
 			} catch (PenException ex) {
-				if (ex.ErrorCode != PEN_ERROR.PEN_NOT_CONNECTED) {
+				if (ex.ErrorCode != PEN_ERROR.PAF_PENNOTCONNECTED) {
 					System.Windows.Forms.MessageBox.Show("Error message:" + System.Environment.NewLine + ex.Message +
 						System.Environment.NewLine + System.Environment.NewLine +
 						"Stack trace" + System.Environment.NewLine + ex.StackTrace);
