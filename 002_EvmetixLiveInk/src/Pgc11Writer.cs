@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Evmetix.Live.Common;
 using Evmetix.nPGCAdapter;
-using PenPropertyID = Evmetix.Live.Common.PenPropertyID;
+using PenPropertyID = Evmetix.Live.Ink.PenPropertyID;
 using Pgc = Evmetix.nPGCAdapter.Pgc;
 using System.Linq;
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Evmetix.Live.Common;
+using Evmetix.Live.Ink.DocumentModel;
 
 namespace Evmetix.Live.Ink
 {

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using Evmetix.Live.Ink.DocumentModel;
 
 namespace Evmetix.Live.Ink {
     static public class Stf2Writer {
@@ -421,7 +422,7 @@ namespace Evmetix.Live.Ink {
         }
 
         static private void WriteHeader( BigEndianBinaryWriter streamWriter, InkData inkData ) {
-            streamWriter.Write( (byte)22 );
+            streamWriter.Write( (byte)24 );
 
             // ID for Header
             streamWriter.Write( (byte)Stf2BlockIds.HeaderId );

@@ -94,6 +94,13 @@ namespace Evmetix.nPGCAdapter
 
         }
         /// <summary>
+        /// Set the specified property to a byte array value, handed to the native property as it is
+        /// </summary>
+        public void SetProperty(int propId, byte[] value)
+        {
+            PgcAdapterException.RaiseIfNotSucceeded(PgcAdapterInternalCApi.SetStringProperty(_pgcHandle, propId, value));
+        }
+        /// <summary>
         /// Set the specified property to a long value
         /// </summary>
         /// <param name="propId">The property id as int64 that's described in the pgcdefs.h</param>

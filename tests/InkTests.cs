@@ -1,0 +1,31 @@
+using System.IO;
+using System.Linq;
+using Evmetix.Live.Common;
+using Evmetix.Live.Ink;
+using Xunit;
+
+namespace Evmetix.Tests
+{
+    public class InkTests
+    {
+        [Fact]
+        public void StrokesSurviveWritingAndReadingStf()
+        {
+            var ink = new InkData { PenId = new PenId(21474836490UL) };
+            var stroke = new Stroke(ink) { PageAddress = new PageAddress("1.2.3.4") };
+            stroke.Samples.Add(new Coordinate(10.5, 20.25, 64, 1000));
+            stroke.Samples.Add(new Coordinate(11.0, 21.0, 80, 1013));
+            ink.InkItems.Add(stroke);
+
+            var stf = new MemoryStream();
+            Stf2Writer.Write(ink, stf);
+            InkData read = Stf2Reader.Open(stf);
+
+            Stroke readStroke = read.InkItems.OfType<Stroke>().Single();
+            Assert.Equal(stroke.PageAddress.Value, readStroke.PageAddress.Value);
+            Assert.Equal(stroke.Samples.Cast<Coordinate>().Select(c => c.Force), readStroke.Samples.Cast<Coordinate>().Select(c => c.Force));
+            Assert.Equal(20.25, ((Coordinate)readStroke.Samples[0]).Y, 1);
+            Assert.Equal(1013UL - 1000UL, ((Coordinate)readStroke.Samples[1]).Time - ((Coordinate)readStroke.Samples[0]).Time);
+        }
+    }
+}
