@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceModel;
 using Evmetix.Live.PenAccess.Common;
 using Evmetix.Live.PenAccess.PenService;
@@ -6,8 +7,9 @@ using Xunit;
 
 namespace Evmetix.Tests
 {
-    public class PenServiceTests : IPenConnectEventCallbacks
+    public class PenServiceTests : IPenConnectEventCallbacks, IProgressCallback
     {
+        public void PenProgressing(int progressPercents) { }
         public void PenConnected(string serviceAddress) { }
         public void PenDisconnected(string serviceAddress) { }
         public void PenNotified(NotifyType type, string serviceAddress, string data) { }
@@ -29,6 +31,16 @@ namespace Evmetix.Tests
                 string pen = library.AddEmulatorPen(InternalPenType.LivePen2);
                 Assert.Contains(pen, library.EnumerateEmulatorPens());
                 Assert.True(diagnostics.IsServiceUp(pen));
+                var controllerFactory = new ChannelFactory<IEmulatedPenContract>(ServiceSettings.Instance.CreateBinding(), new EndpointAddress(pen));
+                controllerFactory.CreateChannel().SimulateConnect();
+                string[] pens = library.EnumeratePens();
+                var penFactory = new DuplexChannelFactory<IGenericPenContract>(new InstanceContext(this),
+                    ServiceSettings.Instance.CreateBinding(), new EndpointAddress(pens.Single()));
+                var emulatorPen = penFactory.CreateChannel();
+                Assert.True(emulatorPen.IsEmulated());
+                Assert.Equal(InternalPenType.LivePen2, emulatorPen.GetPenType());
+                penFactory.Abort();
+                controllerFactory.Abort();
                 library.RemoveEmulatorPen(pen);
                 Assert.DoesNotContain(pen, library.EnumerateEmulatorPens());
             }

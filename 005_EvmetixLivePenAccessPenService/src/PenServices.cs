@@ -98,6 +98,12 @@ namespace Evmetix.Live.PenAccess.PenService
                             // "pen_copy_copy".
                             servicePath = string.Format("{0}_copy", servicePath);
                         }
+                        catch (System.Net.Sockets.SocketException e) when (e.SocketErrorCode == System.Net.Sockets.SocketError.AddressAlreadyInUse)
+                        {
+                            // Mono's NetTcp gives each host a socket of its own, so a port holds
+                            // one host: the clash moves the service to the next port.
+                            servicePath = new UriBuilder(servicePath) { Port = new Uri(servicePath).Port + 1 }.Uri.ToString();
+                        }
                     }
 
                     PAFLogger.Info(string.Format("PenServices.CreateService: Service {0} opened!", servicePath));
