@@ -11,6 +11,9 @@ namespace Evmetix.Live.PenAccess.PenService
         /// </summary>
         private static void Main()
         {
+            // Mono's thread pool grows slowly; the pen drivers block pool threads while they wait
+            // for pen replies, and a starved pool makes those replies miss their timeouts.
+            ThreadPool.SetMinThreads(64, 64);
             var library = PafService.StartLibraryService();
             var diagnostics = PafService.StartDiagnosticService();
             Console.WriteLine("Pen service is running at " + ServiceSettings.Instance.LibrayUrl + ". Press Ctrl+C to stop.");
