@@ -67,7 +67,7 @@ namespace Evmetix.Live.PenAccess.Client
                     _penEvents = null;
 
                     // Throw our exception
-                    throw new Evmetix.Live.PenAccess.Common.LibraryException(initStatus);
+                    throw new LibraryException(new Evmetix.Live.PenAccess.Common.LibraryException(initStatus).ErrorCode);
                 }
 
                 // These bound methods receive every native event and turn it into this instance's
