@@ -1,7 +1,9 @@
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using Evmetix.Live.Common;
 using Evmetix.Live.Ink;
+using Evmetix.Live.Ink.DocumentModel;
 using Xunit;
 
 namespace Evmetix.Tests
@@ -26,6 +28,17 @@ namespace Evmetix.Tests
             Assert.Equal(stroke.Samples.Cast<Coordinate>().Select(c => c.Force), readStroke.Samples.Cast<Coordinate>().Select(c => c.Force));
             Assert.Equal(20.25, ((Coordinate)readStroke.Samples[0]).Y, 1);
             Assert.Equal(1013UL - 1000UL, ((Coordinate)readStroke.Samples[1]).Time - ((Coordinate)readStroke.Samples[0]).Time);
+        }
+
+        [Fact]
+        public void InsideRectFilterKeepsOnlyStrokesWhollyInside()
+        {
+            var stroke = new Stroke(new InkData());
+            stroke.Samples.Add(new Coordinate((ushort)100, (ushort)100, 64, 1000));
+            stroke.Samples.Add(new Coordinate((ushort)200, (ushort)200, 64, 1010));
+
+            Assert.True(new InsideRectInkFilter(new Rectangle(50, 50, 200, 200)).AcceptStroke(stroke));
+            Assert.False(new InsideRectInkFilter(new Rectangle(50, 50, 100, 100)).AcceptStroke(stroke));
         }
     }
 }

@@ -72,7 +72,7 @@ namespace Evmetix.Live.Ink {
                     }
                 }
 
-                _boundingRect = new Rectangle( minX, minY, maxX, maxY );
+                _boundingRect = Rectangle.FromLTRB( minX, minY, maxX, maxY );
             }
             return _boundingRect.Value;
         }

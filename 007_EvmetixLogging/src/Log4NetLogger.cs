@@ -40,11 +40,10 @@ namespace Evmetix.Logging
 
         public Log4NetLogger(string productName, string repositoryName, string nameOfLogger, string nameOfLogFile)
         {
-            string configurationFilePath = "";
+            string configurationFilePath = CreateDefaultConfigurationFileIfNeeded(productName);
             if ((string)log4net.GlobalContext.Properties["LogName"] != nameOfLogFile)
             {
                 log4net.GlobalContext.Properties["LogName"] = nameOfLogFile;
-                configurationFilePath = CreateDefaultConfigurationFileIfNeeded(productName);
             }
 
             ConfigureRepository(repositoryName, new FileInfo(configurationFilePath));
