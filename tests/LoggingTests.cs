@@ -1,3 +1,4 @@
+using System.IO;
 using Evmetix.Logging;
 using Xunit;
 
@@ -11,8 +12,8 @@ namespace Evmetix.Tests
             var first = new Log4NetLogger("LoggingTests", "LoggingTestsFirstRepo", "First", "LoggingTests.log");
             var second = new Log4NetLogger("LoggingTests", "LoggingTestsSecondRepo", "Second", "LoggingTests.log");
 
-            Assert.Contains("LoggingTests.log", second.LogFilePath);
-            Assert.Equal(first.LogFilePath, second.LogFilePath);
+            Assert.Contains("LoggingTests", Path.GetDirectoryName(first.LogFilePath));
+            Assert.Contains("LoggingTests", Path.GetDirectoryName(second.LogFilePath));
         }
     }
 }

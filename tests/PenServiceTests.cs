@@ -99,5 +99,28 @@ namespace Evmetix.Tests
             Assert.Contains("9.8.7", Encoding.UTF8.GetString(Controller(controllerUrl).GetLowLevelData("info.json")));
             _service.Library.RemoveEmulatorPen(controllerUrl);
         }
+
+        [Fact]
+        public void EmulatorPensKeepOneAddressEach()
+        {
+            string first = _service.Library.AddEmulatorPen(InternalPenType.LivePen2);
+            string second = _service.Library.AddEmulatorPen(InternalPenType.LivePen2);
+            string[] listed = _service.Library.EnumerateEmulatorPens();
+            Assert.Equal(new[] { first, second }.OrderBy(url => url), listed.OrderBy(url => url));
+            Assert.Equal(listed, _service.Library.EnumerateEmulatorPens());
+            _service.Library.RemoveEmulatorPen(first);
+            _service.Library.RemoveEmulatorPen(second);
+        }
+
+        [Fact]
+        public void PenStillAnswersAfterAWriteOfAnUnknownObjectIsRefused()
+        {
+            IGenericPenContract pen = ConnectEmulatorPen(out string controllerUrl);
+            string penUrl = ((IClientChannel)pen).RemoteAddress.Uri.ToString();
+            Assert.ThrowsAny<FaultException>(() => pen.SetLowLevelData("unknown.json", new byte[] { 1 }));
+            pen = _service.Open<IGenericPenContract>(penUrl);
+            Assert.Contains("\"", Encoding.UTF8.GetString(pen.GetLowLevelData(Evmetix.Live.Common.PenObjects.InfoFile)));
+            _service.Library.RemoveEmulatorPen(controllerUrl);
+        }
     }
 }

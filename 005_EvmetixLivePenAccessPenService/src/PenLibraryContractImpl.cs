@@ -119,6 +119,23 @@ namespace Evmetix.Live.PenAccess.PenService
         }
         #endregion
 
+        // Each subscriber is called on its own, so one that has gone away does not keep the event
+        // from the others.
+        private static void Raise(Delegate subscribers, string eventName, params object[] args)
+        {
+            foreach (Delegate subscriber in subscribers.GetInvocationList())
+            {
+                try
+                {
+                    subscriber.DynamicInvoke(args);
+                }
+                catch (Exception ex)
+                {
+                    PAFLogger.Error(string.Format("Exception in {0} event", eventName), ex);
+                }
+            }
+        }
+
         // Called from driver.
         void InstancePenDisconnected(String serviceAddress)
         {
@@ -127,7 +144,7 @@ namespace Evmetix.Live.PenAccess.PenService
                 var disconnected = Disconnected;
                 if (disconnected != null)
                 {
-                    disconnected(serviceAddress);
+                    Raise(disconnected, "Disconnected", serviceAddress);
                 }
             }
             catch (Exception ex)
@@ -144,7 +161,7 @@ namespace Evmetix.Live.PenAccess.PenService
                 var connected = Connected;
                 if (connected != null)
                 {
-                    connected(serviceAddress);
+                    Raise(connected, "Connected", serviceAddress);
                 }
             }
             catch (Exception ex)
@@ -161,7 +178,7 @@ namespace Evmetix.Live.PenAccess.PenService
                 var notified = Notified;
                 if (notified != null)
                 {
-                    notified(type, serviceAddress, data);
+                    Raise(notified, "Notified", type, serviceAddress, data);
                 }
             }
             catch (Exception ex)

@@ -23,6 +23,10 @@ namespace Evmetix.Live.PenAccess.PenService
         /// Keyed by the path that StartService opened, which may end in "_copy" suffixes.
         /// </summary>
         protected Dictionary<string, ServiceContainer> _services;
+        /// <summary>
+        /// The path a host opened on, keyed by the path it was asked for, where the two differ.
+        /// </summary>
+        private readonly Dictionary<string, string> _openedPaths = new Dictionary<string, string>();
         protected abstract string EvaluateServiceName(BasicPen pen);
         protected abstract object CreateServiceInstance(BasicPen pen);
         protected abstract void UpdateServiceInstance(ServiceHost host, BasicPen pen, string serviceUrl);
@@ -71,6 +75,9 @@ namespace Evmetix.Live.PenAccess.PenService
                 string servicePath = pen.ServiceUrl;
                 if (!penService || servicePath == null)
                     servicePath = this.EvaluateServiceName(pen);
+                string askedPath = servicePath;
+                if (_openedPaths.ContainsKey(askedPath))
+                    servicePath = _openedPaths[askedPath];
                 try
                 {
                     if (_services.ContainsKey(servicePath))
@@ -107,6 +114,8 @@ namespace Evmetix.Live.PenAccess.PenService
                     }
 
                     PAFLogger.Info(string.Format("PenServices.CreateService: Service {0} opened!", servicePath));
+                    if (servicePath != askedPath)
+                        _openedPaths[askedPath] = servicePath;
                     newHost.Closed += new EventHandler(Host_Closed);
                     newHost.Faulted += new EventHandler(Host_Faulted);
 
