@@ -1,5 +1,10 @@
+using System.Linq;
 using System.Reflection;
+using Evmetix.Live.PenAccess.Client;
+using Evmetix.Live.PenAccess.Common;
 using PenFirmwareUpdate;
+using PenFirmwareUpdate.Properties;
+using PenException = Evmetix.Live.PenAccess.Client.PenException;
 using Xunit;
 
 namespace Evmetix.Tests
@@ -7,9 +12,34 @@ namespace Evmetix.Tests
     public class PenFirmwareUpdateTests
     {
         [Fact]
-        public void WithNoPenAttachedTheUpdaterFindsNone()
+        public void TheBundledPackageUpdatesTheAttachedPen()
         {
-            Assert.False(new PenControl().isConnectionPen());
+            var penControl = new PenControl();
+            Assert.True(penControl.isConnectionPen());
+            using (var penManager = new PenManager())
+            {
+                IPenUpgrader upgrader = penManager.EnumeratePens().Single().PenUpgradeable.CreateUpgrader(Resources._985123_livepen2T_firmware_upgrade_1_7_3_2);
+                int progress = 0;
+                upgrader.Progress += (pen, percent) => progress = percent;
+                Assert.NotNull(upgrader.Upgrade());
+                for (int wait = 0; progress < 100 && wait < 50; wait++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.Equal(100, progress);
+                Assert.Equal("1.7.3.2", penControl.getFirmwareVersionConnectingPen());
+                Assert.Equal("VERSION_SAME", Compare(penControl.getFirmwareVersionConnectingPen(), upgrader.PackageVersion));
+            }
+        }
+
+        [Fact]
+        public void APackageForAnotherProductIsRefused()
+        {
+            byte[] package = (byte[])Resources._985123_livepen2T_firmware_upgrade_1_7_3_2.Clone();
+            package[8] ^= 1;
+            using (var penManager = new PenManager())
+            {
+                IPenUpgradeable upgradeable = penManager.EnumeratePens().Single().PenUpgradeable;
+                Assert.Equal(PEN_ERROR.PAF_FIRMWARENOTVALID, Assert.Throws<PenException>(() => upgradeable.CreateUpgrader(package)).ErrorCode);
+            }
         }
 
         private static string Compare(string penVersion, string packageVersion)

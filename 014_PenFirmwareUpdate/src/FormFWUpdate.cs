@@ -423,8 +423,15 @@ namespace PenFirmwareUpdate
         /// </summary>
         private bool checkPreviewUpdate()
         {
-            // Only Online passes. Offline and Unknown both block the update.
-            if( SystemInformation.PowerStatus.PowerLineStatus != PowerLineStatus.Online ) {
+            // Only Online passes. Offline and Unknown both block the update. Where the platform
+            // cannot report the power line (Mono), the check cannot be made and the update goes on.
+            PowerLineStatus powerLineStatus;
+            try {
+                powerLineStatus = SystemInformation.PowerStatus.PowerLineStatus;
+            } catch( NotImplementedException ) {
+                return true;
+            }
+            if( powerLineStatus != PowerLineStatus.Online ) {
                 MessageBox.Show(Resources.ResourceManager.GetString("NOT_CONNECT_AC_MSG")
                                     , Application.ProductName
                                     , MessageBoxButtons.OK
