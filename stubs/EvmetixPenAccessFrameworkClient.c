@@ -56,11 +56,6 @@ static int checkPen(int device)
     return device == PEN_HANDLE ? API_OK : fail(API_WRONG_ARGUMENT, "No pen has this handle.");
 }
 
-static char *copy(const char *text)
-{
-    return strdup(text);
-}
-
 int PenLibraryCreatePenManager(int *penManager)
 {
     if (managerCount == MAX_MANAGERS)
@@ -133,12 +128,12 @@ int PenLibraryGetPenType(int device, int *type) { *type = PEN_TYPE_PROFESSIONAL;
 int PenLibraryGetConnectionType(int device, int *type) { *type = CONNECTION_USB; return checkPen(device); }
 int PenLibraryIsPenEmulated(int device, unsigned char *result) { *result = 0; return checkPen(device); }
 int PenLibraryGetErrorState(int device, int *state) { *state = 0; return checkPen(device); }
-int PenLibraryGetSerial(int device, char **serial) { *serial = copy(pen.serial); return checkPen(device); }
+int PenLibraryGetSerial(int device, char **serial) { *serial = strdup(pen.serial); return checkPen(device); }
 int PenLibraryGetVid(int device, int *vid) { *vid = pen.vid; return checkPen(device); }
 int PenLibraryGetPid(int device, int *pid) { *pid = pen.pid; return checkPen(device); }
 int PenLibraryGetBatteryStatus(int device, int *battery) { *battery = pen.battery; return checkPen(device); }
-int PenLibraryGetFirmwareVersion(int device, char **version) { *version = copy(pen.firmwareVersion); return checkPen(device); }
-int PenLibraryGetName(int device, char **name) { *name = copy(pen.name); return checkPen(device); }
+int PenLibraryGetFirmwareVersion(int device, char **version) { *version = strdup(pen.firmwareVersion); return checkPen(device); }
+int PenLibraryGetName(int device, char **name) { *name = strdup(pen.name); return checkPen(device); }
 int PenLibraryGetTime(int device, unsigned long long *time) { *time = pen.time; return checkPen(device); }
 int PenLibrarySetTime(int device, unsigned long long time) { pen.time = time; return checkPen(device); }
 int PenLibraryGetUsedMemory(int device, unsigned int *used) { *used = pen.usedMemory; return checkPen(device); }
@@ -147,7 +142,7 @@ int PenLibraryEnableShipmentMode(int device) { pen.shipmentMode = 1; return chec
 int PenLibraryRemoveStrokes(int device) { pen.usedMemory = 0; return checkPen(device); }
 int PenLibraryPenProtectionIsEnabled(int device, unsigned char *set) { *set = pen.password[0] != 0; return checkPen(device); }
 int PenLibraryPenProtectionIsLocked(int device, unsigned char *locked) { *locked = 0; return checkPen(device); }
-int PenLibraryPenProtectionGetPasswordHint(int device, char **hint) { *hint = copy(pen.hint); return checkPen(device); }
+int PenLibraryPenProtectionGetPasswordHint(int device, char **hint) { *hint = strdup(pen.hint); return checkPen(device); }
 
 int PenLibrarySetName(int device, const char *name)
 {

@@ -25,8 +25,9 @@ namespace Evmetix.Tests
                 for (int wait = 0; progress < 100 && wait < 50; wait++)
                     System.Threading.Thread.Sleep(100);
                 Assert.Equal(100, progress);
-                Assert.Equal("1.7.3.2", penControl.getFirmwareVersionConnectingPen());
-                Assert.Equal("VERSION_SAME", Compare(penControl.getFirmwareVersionConnectingPen(), upgrader.PackageVersion));
+                string penVersion = penControl.getFirmwareVersionConnectingPen();
+                Assert.Equal("1.7.3.2", penVersion);
+                Assert.Equal("VERSION_SAME", Compare(penVersion, upgrader.PackageVersion));
             }
         }
 
