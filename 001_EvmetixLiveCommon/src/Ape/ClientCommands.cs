@@ -382,9 +382,10 @@ namespace Evmetix.Live.Common.Ape
                             // Progress is reported after each confirm is sent, as the running
                             // total against the SizeHint. For example, a 2500-byte hint with
                             // 1024-byte packages gives 1024/2500, 2048/2500 and 2500/2500.
-                            if (this.progressEvent != null)
+                            ProgressEventHandler progressHandler = this.progressEvent;
+                            if (progressHandler != null)
                             {
-                                this.progressEvent(objectData.Length, dataSize);
+                                progressHandler(objectData.Length, dataSize);
                             }
                             message = this.HandleNextMessage(deserializer, this.Timeout);
                         }
@@ -508,11 +509,12 @@ namespace Evmetix.Live.Common.Ape
                             DataPackage package = new DataPackage(payLoad);
                             bytesSent += packageSize;
                             package.Serialize(this._outputStream, this._abortEvent, this.Timeout);
-                            if (this.progressEvent != null)
+                            ProgressEventHandler progressHandler = this.progressEvent;
+                            if (progressHandler != null)
                             {
                                 // Progress counts bytes as soon as they are written, before the
                                 // pen has confirmed them.
-                                this.progressEvent(bytesSent, streamLength);
+                                progressHandler(bytesSent, streamLength);
                             }
 
                             message = this.HandleNextMessage(deserializer, this.Timeout);
@@ -762,9 +764,10 @@ namespace Evmetix.Live.Common.Ape
                             // thread, and the loop exits.
                             Logger.Error("Peek TimeOutException exception." + exception3.Message + ". Will stop notification thread.");
                             this.serialPortStreamBroken = true;
-                            if (this.serialPortBrokenEvent != null)
+                            SerialPortBrokenEventHandler brokenHandler = this.serialPortBrokenEvent;
+                            if (brokenHandler != null)
                             {
-                                this.serialPortBrokenEvent();
+                                brokenHandler();
                             }
                             break;
 
