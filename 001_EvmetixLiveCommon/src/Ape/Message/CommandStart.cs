@@ -27,7 +27,7 @@ namespace Evmetix.Live.Common.Ape.Message
       }
 
       _size = _apeCommandIdSize;
-      _size += (short) objectId.Length;
+      _size += (short) new System.Text.UTF8Encoding().GetByteCount(objectId);
       _size += _apeNullTerminatorSize;
       _commandId = commandId;
       _objectId = objectId;
