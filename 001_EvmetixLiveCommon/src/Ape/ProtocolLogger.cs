@@ -15,7 +15,8 @@ namespace Evmetix.Live.Common.Ape
     public static void NameThread(string name)
     {
       int currentManagedThreadId = Thread.CurrentThread.ManagedThreadId;
-      _threadNames[currentManagedThreadId] = name;
+      lock (_threadNames)
+        _threadNames[currentManagedThreadId] = name;
     }
 
     public static void LogCommandStart(string command)
@@ -60,8 +61,9 @@ namespace Evmetix.Live.Common.Ape
     private static string ThreadName()
     {
       int currentManagedThreadId = Thread.CurrentThread.ManagedThreadId;
-      if (_threadNames.ContainsKey(currentManagedThreadId))
-        return _threadNames[currentManagedThreadId];
+      lock (_threadNames)
+        if (_threadNames.ContainsKey(currentManagedThreadId))
+          return _threadNames[currentManagedThreadId];
       return "ProtocolLogger";
     }
 
