@@ -36,14 +36,20 @@ namespace Evmetix.Live.Common
                 throw new ArgumentException("Font is null.");
             }
 
+            Font callerFont = font;
             if (fitFontHeigh)
             {
                 while (font.Size > 1 && font.Height > _bitmapHeight)
                 {
                     string name2 = font.Name;
                     float size =  font.Size;
+                    Font previous = font;
                     font = null;
                     font = new Font(name2, size - 1);
+                    if (previous != callerFont)
+                    {
+                        previous.Dispose();
+                    }
                 }
             }
 
@@ -64,6 +70,7 @@ namespace Evmetix.Live.Common
             }
 
             graph.DrawString(name, font, Brushes.White, pos, 0);
+            graph.Dispose();
 
             if (leftHand)
             {
@@ -107,6 +114,14 @@ namespace Evmetix.Live.Common
             {
                 Logger.Error("Unexpected error writing bitmap binary.", ex);
                 throw new UnexpectedException("Unexpected error writing bitmap binary.");
+            }
+            finally
+            {
+                bmp.Dispose();
+                if (font != callerFont)
+                {
+                    font.Dispose();
+                }
             }
             return arr;
         }
