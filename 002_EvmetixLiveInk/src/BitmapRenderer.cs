@@ -82,7 +82,9 @@ namespace Evmetix.Live.Ink
             set
             {
                 _strokeColor = value;
+                _pen.Dispose();
                 _pen = new Pen(_strokeColor, MmToPixels(_strokeThickness));
+                _brush.Dispose();
                 _brush = new SolidBrush(_strokeColor);
             }
         }
@@ -102,6 +104,7 @@ namespace Evmetix.Live.Ink
                     throw new ArgumentException("The stroke thickness can't be zero or negative.");
                 }
                 _strokeThickness = value;
+                _pen.Dispose();
                 _pen = new Pen(_strokeColor, MmToPixels(_strokeThickness));
             }
         }
@@ -117,6 +120,7 @@ namespace Evmetix.Live.Ink
             set
             {
                 _pixelsPerMm = value;
+                _pen.Dispose();
                 _pen = new Pen(_strokeColor, MmToPixels(_strokeThickness));
             }
         }
@@ -342,9 +346,12 @@ namespace Evmetix.Live.Ink
         /// <param name="thickness"></param>
         private void InitGraphicsObjects(Bitmap bitmap, Color color, double thickness)
         {
+            if (_graphics != null) _graphics.Dispose();
             _graphics = Graphics.FromImage(bitmap);
             _graphics.SmoothingMode = SmoothingMode.HighQuality;
+            if (_pen != null) _pen.Dispose();
             _pen = new Pen(color, MmToPixels(thickness));
+            if (_brush != null) _brush.Dispose();
             _brush = new SolidBrush(color);
         }
         /// <summary>
