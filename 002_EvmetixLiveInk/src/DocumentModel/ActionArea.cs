@@ -103,7 +103,7 @@ namespace Evmetix.Live.Ink.DocumentModel
         /// <inheritdoc/>
         public double Width
         {
-            get { return MeasurementConverter.AuToMm(_Width); }
+            get { return MeasurementConverter.AuToMm(WidthAsAu); }
         }
         /// <summary>
         /// The height of the action area expressed in Evmetix Diameter (AD)
@@ -116,7 +116,7 @@ namespace Evmetix.Live.Ink.DocumentModel
         /// <inheritdoc/>
         public double Height
         {
-            get { return MeasurementConverter.AuToMm(_Height); }
+            get { return MeasurementConverter.AuToMm(HeightAsAu); }
         }
         /// <summary>
         /// The name of the action area
