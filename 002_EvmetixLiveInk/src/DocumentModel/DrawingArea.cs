@@ -69,7 +69,7 @@ namespace Evmetix.Live.Ink.DocumentModel
         /// <inheritdoc/>
         public double Width
         {
-            get { return MeasurementConverter.AuToMm(_Width); }
+            get { return MeasurementConverter.AuToMm(WidthAsAu); }
         }
         /// <summary>
         /// The height of the drawing area expressed in Evmetix Diameter (AD)
@@ -82,7 +82,7 @@ namespace Evmetix.Live.Ink.DocumentModel
         /// <inheritdoc/>
         public double Height
         {
-            get { return MeasurementConverter.AuToMm(_Height); }
+            get { return MeasurementConverter.AuToMm(HeightAsAu); }
         }
         /// <summary>
         /// The name of the drawing area
