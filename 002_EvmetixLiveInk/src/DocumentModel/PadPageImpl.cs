@@ -18,7 +18,7 @@ namespace Evmetix.Live.Ink.DocumentModel
             this.Location = new Position(padPage.Position.Top, padPage.Position.Left);
             this.WidthAsAd = padPage.Bounds.Width;
             this.HeightAsAd = padPage.Bounds.Height;
-            this.Position = new Position(padPage.Bounds.Left,padPage.Bounds.Top);
+            this.Position = new Position(padPage.Bounds.Top,padPage.Bounds.Left);
             this.Name = padPage.Name;
             this.Properties = PadPropertyImpl.InitializeProperties(padPage.Properties).ToArray();
 
