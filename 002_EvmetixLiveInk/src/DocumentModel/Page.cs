@@ -203,6 +203,7 @@ namespace Evmetix.Live.Ink.DocumentModel
         public void ClearStrokes()
         {
             _ink.Clear();
+            _modifiedTime = DateTime.Now;
         }
         internal DateTime ModifiedTime
         {
