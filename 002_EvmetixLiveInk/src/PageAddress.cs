@@ -106,6 +106,8 @@ namespace Evmetix.Live.Ink
             ret |= (Convert.ToUInt64(all[i--]) & BOOK_BITMASK) << _bookBitPos;
             ret |= (Convert.ToUInt64(all[i--]) & SHELF_BITMASK) << _shelfBitPos;
             ret |= (Convert.ToUInt64(all[i--]) & SEGMENT_BITMASK) << _segmentBitPos;
+            if (i >= 0)
+                ret |= (Convert.ToUInt64(all[i]) & SEGMENT_BITMASK) << _seriesBitPos;
             return ret;
         }
 
@@ -156,11 +158,15 @@ namespace Evmetix.Live.Ink
 
         public static bool operator !=(PageAddress x, PageAddress y)
         {
-            return !(x.Value == y.Value);
+            return !(x == y);
         }
 
         public static bool operator ==(PageAddress x, PageAddress y)
         {
+            if (ReferenceEquals(x, y))
+                return true;
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+                return false;
             return (x.Value == y.Value);
         }
     }
