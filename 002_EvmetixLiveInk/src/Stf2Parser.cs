@@ -694,6 +694,12 @@ namespace Evmetix.Live.Ink
                     _lastCoordinate = _currentCoordinate;
                 }
 
+                if (size == 0)
+                {
+                    Logger.Warn(_incorrectFormatStr);
+                    throw new FormatException(_incorrectFormatStr);
+                }
+
                 // Fast forward to over this subblock
                 try
                 {
