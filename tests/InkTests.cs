@@ -17,6 +17,7 @@ namespace Evmetix.Tests
             var stroke = new Stroke(ink) { PageAddress = new PageAddress("1.2.3.4") };
             stroke.Samples.Add(new Coordinate(10.5, 20.25, 64, 1000));
             stroke.Samples.Add(new Coordinate(11.0, 21.0, 80, 1013));
+            stroke.Samples.Add(new Coordinate(11.5, 21.5, 80, 41013));
             ink.InkItems.Add(stroke);
 
             var stf = new MemoryStream();
@@ -28,6 +29,7 @@ namespace Evmetix.Tests
             Assert.Equal(stroke.Samples.Cast<Coordinate>().Select(c => c.Force), readStroke.Samples.Cast<Coordinate>().Select(c => c.Force));
             Assert.Equal(20.25, ((Coordinate)readStroke.Samples[0]).Y, 1);
             Assert.Equal(1013UL - 1000UL, ((Coordinate)readStroke.Samples[1]).Time - ((Coordinate)readStroke.Samples[0]).Time);
+            Assert.Equal(41013UL - 1000UL, ((Coordinate)readStroke.Samples[2]).Time - ((Coordinate)readStroke.Samples[0]).Time);
         }
 
         [Fact]

@@ -184,7 +184,7 @@ namespace Evmetix.Live.Ink {
                 int tempXCoord = currentSample.XasAu - lastSample.XasAu - lastSample.XasAu + secondToLastSample.XasAu;
                 int tempYCoord = currentSample.YasAu - lastSample.YasAu - lastSample.YasAu + secondToLastSample.YasAu;
                 int tempForceDiff = currentSample.Force - lastSample.Force - lastSample.Force + secondToLastSample.Force;
-                short tempTimeDiff = (short)( currentSample.Time - lastSample.Time - lastSample.Time + secondToLastSample.Time );
+                long tempTimeDiff = (long)( currentSample.Time - lastSample.Time - lastSample.Time + secondToLastSample.Time );
 
                 #endregion
 
