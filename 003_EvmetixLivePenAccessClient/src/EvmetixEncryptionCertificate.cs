@@ -127,7 +127,8 @@ namespace Evmetix.Live.PenAccess.Client
                 if (index != -1)
                 {
                     index += "CN=".Length;
-                    name = subject.Substring(index, subject.Length - index);
+                    int endIndex = subject.IndexOf(',', index);
+                    name = subject.Substring(index, (endIndex != -1 ? endIndex : subject.Length) - index);
                 }
             }
             catch (Exception e)
