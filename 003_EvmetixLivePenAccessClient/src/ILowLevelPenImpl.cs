@@ -67,8 +67,12 @@ namespace Evmetix.Live.PenAccess.Client
                     throw new PenException(PEN_ERROR.PAF_INVALIDPARAMETER);
                 }
 
-                byte[] managed = new byte[data.Length];
-                data.Read(managed, 0, (int)data.Length);
+                byte[] managed;
+                using (MemoryStream buffer = new MemoryStream())
+                {
+                    data.CopyTo(buffer);
+                    managed = buffer.ToArray();
+                }
                 
                 nativeData = System.Runtime.InteropServices.Marshal.AllocHGlobal(managed.Length);
                 System.Runtime.InteropServices.Marshal.Copy(managed, 0, nativeData, managed.Length);
