@@ -75,12 +75,20 @@ namespace Evmetix.Live.PenAccess.Client
 
         private byte[] GetSupportJson()
         {
-            Stream stream = ((ILowLevelPen)_pen).Get("support.json");
+            using (Stream stream = ((ILowLevelPen)_pen).Get("support.json"))
+            {
+                byte[] bytes = new byte[stream.Length];
+                int offset = 0;
+                while (offset < bytes.Length)
+                {
+                    int read = stream.Read(bytes, offset, bytes.Length - offset);
+                    if (read <= 0)
+                        break;
+                    offset += read;
+                }
 
-            byte[] bytes = new byte[stream.Length];
-            stream.Read(bytes, 0, (int)stream.Length);
-
-            return bytes;
+                return bytes;
+            }
         }
     }
 }
