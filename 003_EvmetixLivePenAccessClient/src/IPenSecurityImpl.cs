@@ -192,15 +192,18 @@ namespace Evmetix.Live.PenAccess.Client
                     return;
                 }
 
-                bool mustSubscribe = true;
-                if (_unlokedEvent != null && _unlokedEvent.GetInvocationList().Length > 0)
+                lock (_eventLock)
                 {
-                    mustSubscribe = false;
-                }
-                _unlokedEvent += value;
-                if (mustSubscribe)
-                {
-                    SubscribeForLockedEvent();
+                    bool mustSubscribe = true;
+                    if (_unlokedEvent != null && _unlokedEvent.GetInvocationList().Length > 0)
+                    {
+                        mustSubscribe = false;
+                    }
+                    _unlokedEvent += value;
+                    if (mustSubscribe)
+                    {
+                        SubscribeForLockedEvent();
+                    }
                 }
             }
 
