@@ -105,6 +105,7 @@ namespace Evmetix.Live.PenAccess.Client
             catch (Exception err)
             {
                 Common.Logging.PAFLogger.Error("IPenImpl.GetStrokes", err);
+                CloseChannel(proxy);
                 throw ErrorHandling.Proceed(err);
             }
         }
