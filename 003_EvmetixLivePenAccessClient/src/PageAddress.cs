@@ -149,6 +149,8 @@ namespace Evmetix.Live.PenAccess.Client
         /// <returns></returns>
         public bool Includes(PageAddress address)
         {
+            if (_encrypted != address._encrypted)
+                return false;
             for (int i = EvmetixSection; i >= 0; i--)
             {
                 if (_ap[i] != address._ap[i] && _ap[i] != AllId)
@@ -164,6 +166,8 @@ namespace Evmetix.Live.PenAccess.Client
         {
             if (_encrypted == address._encrypted && _encrypted == true)
                 return true;
+            if (_encrypted != address._encrypted)
+                return false;
             if (_ap[EvmetixSection] == address._ap[EvmetixSection] &&
                 _ap[EvmetixSegment] == address._ap[EvmetixSegment] &&
                 _ap[EvmetixShelf] == address._ap[EvmetixShelf] &&
@@ -189,6 +193,7 @@ namespace Evmetix.Live.PenAccess.Client
                 throw new FormatException("Format of address is not correct");
             }
 
+            _useSection = length == 5;
             ap = ap.Reverse().ToArray();
             for (int i = 0; i < length; i++)
             {
@@ -206,6 +211,7 @@ namespace Evmetix.Live.PenAccess.Client
                     {
                         throw;
                     }
+                    _ap[i] = AllId;
                 }
             }
 
