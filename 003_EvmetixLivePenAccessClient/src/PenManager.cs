@@ -196,7 +196,7 @@ namespace Evmetix.Live.PenAccess.Client
                 // Creating and then deleting a temporary file proves that the folder is writable.
                 // Any failure is rethrown as FILE_NOT_ACCESIBLE, with the original exception kept
                 // as the inner exception.
-                const string tmpFileName = "tmp.tmp";
+                string tmpFileName = Path.GetRandomFileName();
 
                 string file = Path.Combine(folderPath, tmpFileName);
                 File.Create(file).Dispose();
@@ -348,6 +348,7 @@ namespace Evmetix.Live.PenAccess.Client
                 if (penArrivedEvent != null)
                 {
                     RemovePenWaiter(penIdentity, penArrivedEvent);
+                    penArrivedEvent.Close();
                 }
             }
         }
