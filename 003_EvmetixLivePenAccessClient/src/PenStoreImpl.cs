@@ -213,7 +213,12 @@ namespace Evmetix.Live.PenAccess.Client
         }
         else
         {
-          theStore = new PenInTheStoreImpl(CreatePen(identity));
+          IPen pen = CreatePen(identity);
+          if(pen == null)
+          {
+            throw(new PenException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED));
+          }
+          theStore = new PenInTheStoreImpl(pen);
           _pens[identityString] = theStore;     
           _handles[nativeHandle] = identityString;
 
@@ -241,6 +246,11 @@ namespace Evmetix.Live.PenAccess.Client
 
           if(identityString == null)
           {
+              if(_handles.ContainsKey(nativeHandle) == false)
+              {
+                  return;
+              }
+
               identityString = _handles[nativeHandle];
           }
 
