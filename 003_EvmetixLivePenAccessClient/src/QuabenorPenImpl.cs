@@ -130,7 +130,7 @@ namespace Evmetix.Live.PenAccess.Client
             // The null check on Progress runs inside the lambda, so it reflects the subscribers
             // present when EventSynchronizer executes the delegate, not when the progress value
             // arrived.
-            EventSynchronizer.SendProgressEvent(() => { if (Progress != null) Progress(this, progressPercents); });
+            EventSynchronizer.SendProgressEvent(() => { var handler = Progress; if (handler != null) handler(this, progressPercents); });
         }
         #endregion
 
