@@ -72,15 +72,23 @@ namespace Evmetix.Live.PenAccess.Client
             retval = _channelFactory.CreateChannel();
             IClientChannel clientChannel = retval as IClientChannel;
             clientChannel.OperationTimeout = operationTimeout;
-            clientChannel.Open();
-            if (subscribe)
+            try
             {
-                IEventContainerContract eventContainer = retval as IEventContainerContract;
-                if (eventContainer != null)
+                clientChannel.Open();
+                if (subscribe)
                 {
-                    eventContainer.SubscribeForEvents();
-                    _subscribed = true;
+                    IEventContainerContract eventContainer = retval as IEventContainerContract;
+                    if (eventContainer != null)
+                    {
+                        eventContainer.SubscribeForEvents();
+                        _subscribed = true;
+                    }
                 }
+            }
+            catch
+            {
+                clientChannel.Abort();
+                throw;
             }
             return retval;
         }
@@ -121,6 +129,7 @@ namespace Evmetix.Live.PenAccess.Client
                 catch (Exception ex)
                 {
                     PAFLogger.Error("ServiceClient.CloseChannel", ex);
+                    channel.Abort();
                 }
             }
         }
