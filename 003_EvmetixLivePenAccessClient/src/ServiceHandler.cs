@@ -90,6 +90,7 @@ namespace Evmetix.Live.PenAccess.Client
 
         public void Dispose()
         {
+            UnsubscribeForserviceMonitorEvents();
             DisposeServiceHandler();
 
             GC.SuppressFinalize(this);
@@ -348,14 +349,18 @@ namespace Evmetix.Live.PenAccess.Client
 
             DisconnectAll();
             //Dispose old library 
-            Dispose();
+            DisposeServiceHandler();
             PAFLogger.Info("DisconnectAll proccessed");
 
             InitializeChannel(); //Create a new channel
             PAFLogger.Info("InitializeChannel proccessed");
 
             //Restore lifecycle events
-            string[] activePens = _library.EnumeratePens();
+            if (_library == null)
+            {
+                return;
+            }
+            string[] activePens = _library.EnumeratePens() ?? new string[0];
             PAFLogger.Info("Found " + activePens.Length + " pens");
 
             foreach (string penService in activePens)
@@ -374,7 +379,7 @@ namespace Evmetix.Live.PenAccess.Client
 
             //Generate a disconnect event for all pens
             DisconnectAll();
-            Dispose();
+            DisposeServiceHandler();
         }
 
         private void DisconnectAll()
@@ -417,6 +422,11 @@ namespace Evmetix.Live.PenAccess.Client
             catch (Exception ex)
             {
                 PAFLogger.Info("ServiceHandler.Dispose: Exception during dispose...", ex);
+                IClientChannel faultedChannel = _library as IClientChannel;
+                if (faultedChannel != null)
+                {
+                    faultedChannel.Abort();
+                }
             }
             finally
             {
