@@ -107,6 +107,8 @@ namespace Evmetix.Live.PenAccess.Client
                                 if (ServiceRestarted != null)
                                 {
                                     var channel = _diagnosicChannelFactory.CreateChannel();
+                                    try
+                                    {
                                     //lets wait for service drivers to be settled
                                     for (int i = 1; i <= 20; ++i)
                                     {
@@ -125,6 +127,16 @@ namespace Evmetix.Live.PenAccess.Client
                                     }
                                     var channelObject = channel as IClientChannel;
                                     channelObject.Close();
+                                    }
+                                    catch
+                                    {
+                                        (channel as IClientChannel).Abort();
+                                        throw;
+                                    }
+                                }
+                                else
+                                {
+                                    _lastStartTime = newStartingTime;
                                 }
                             }
                             catch(Exception e)
