@@ -218,6 +218,7 @@ namespace Evmetix.Live.PenAccess.Client
             catch (Exception exception)
             {
                 PAFLogger.Error("UpgraderImpl.Upgrade", exception);
+                CloseChannel(upgrader);
                 throw ErrorHandling.Proceed(exception);
             }
         }
@@ -271,9 +272,10 @@ namespace Evmetix.Live.PenAccess.Client
         {
             EventSynchronizer.SendProgressEvent(delegate
             {
-                if (_ProgressCallback != null)
+                ApiProgressDelegate progressCallback = _ProgressCallback;
+                if (progressCallback != null)
                 {
-                    _ProgressCallback(_pen, progressPercents);
+                    progressCallback(_pen, progressPercents);
                 }
             });
         }
