@@ -91,11 +91,14 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         {
             if (_athenaConnector != null)
             {
+                _athenaConnector.ConnectedEvent -= new global::Evmetix.Live.PenDriver.PenController.ConnectedEventHandler(_athenaConnector_ConnectedEvent);
                 IEnumerable<Pen> pens = _athenaConnector.Pens;
                 lock (_athenaPensList)
                 {
                     foreach (BasicNativePenPair pair in _athenaPensList)
                     {
+                        pair.NativePen.DisconnectedEvent -= new global::Evmetix.Live.PenDriver.Pen.DisconnectedEventHandler(Pen_DisconnectedEvent);
+                        pair.NativePen.NotificationEvent -= new global::Evmetix.Live.PenDriver.Pen.NotificationEventHandler(Pen_NotificationEvent);
                         AthenaPen basicPen = pair.BasicPen;                        
 
 						if (PenDisconnected != null)
@@ -363,6 +366,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                 {
                     PenDisconnected(penToDispose);
                 }                
+                penToDispose.Dispose();
             }
             catch(Exception e)
             {
