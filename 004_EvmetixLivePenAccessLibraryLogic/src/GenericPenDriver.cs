@@ -90,6 +90,12 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
         public virtual void Dispose()
         {
+            if (_genericSdk != null)
+            {
+                _genericSdk.PenConnected -= new DiscoveryHandler(PenConnectedFunc);
+                _genericSdk.PenDisconnected -= new DiscoveryHandler(PenDisconnectFunc);
+            }
+
             if (_basicPensList != null)
             {
                 lock (_basicPensList)
@@ -218,6 +224,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     if (existingElement != null)
                     {
                         PAFLogger.Warn(string.Format("GenericPenDriver.PenConnectedFunc: Apc dictionary already contains pen: {0}", serial));
+                        _basicPensList.Remove(existingElement);
                     }
 
                     _basicPensList.Add(new SerialGenericPenPair(serial, newPen));
