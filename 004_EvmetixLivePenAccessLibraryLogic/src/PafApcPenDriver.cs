@@ -45,6 +45,8 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
         public override void Dispose()
         {
+            nApcApi.EvmetixDfuPens.PenConnected -= OnAttach;
+            nApcApi.EvmetixDfuPens.PenDisconnected -= OnDetach;
             if (_exposedfuPens != null)
             {
                 lock (_exposedfuPens)
@@ -150,9 +152,12 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
         {
             lock (_exposedfuPens)
             {
-                if (!_dfuPens.Values.Contains(penToExpose))
+                lock (_dfuPens)
                 {
-                    return;
+                    if (!_dfuPens.Values.Contains(penToExpose))
+                    {
+                        return;
+                    }
                 }
 
                 if (_exposedfuPens.ContainsKey(penToExpose.DeviceLocation))
