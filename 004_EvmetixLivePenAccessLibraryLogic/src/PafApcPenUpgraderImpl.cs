@@ -86,6 +86,8 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
                     throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENNOTCONNECTED);
                 }
 
+                if (apcPafPen == null)
+                    deviceSerial = dfuPafPen.GetID();
                 deviceLocation = dfuPafPen.DeviceLocation;
                 penDriver.PutPenToUpgradeList(deviceLocation);
 
@@ -205,7 +207,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
             }
             catch (Exception exc)
             {
-                PAFLogger.Error(string.Format("PafApcPenUpgraderImpl.CheckPidVidAreMatching: Validate failed...",exc));
+                PAFLogger.Error(string.Format("PafApcPenUpgraderImpl.CheckPidVidAreMatching: Validate failed... {0}",exc));
                 invalidPen = true;
             }
             if(invalidPen == true)
@@ -237,9 +239,15 @@ namespace Evmetix.Live.PenAccess.LibraryLogic
 
                 PAFLogger.Info("PafApcPenUpgraderImpl.SwitchPenToDfuModeAndWait: About to switch to dfu mode");
                 EvmetixDfuPen dfuPen = discovery.ConnectPen();
-                dfuPen.SetDfuMode();
-                PAFLogger.Info("PafApcPenUpgraderImpl.SwitchPenToDfuModeAndWait: Pen has been switched to dfu mode");
-                dfuPen.Dispose();
+                try
+                {
+                    dfuPen.SetDfuMode();
+                    PAFLogger.Info("PafApcPenUpgraderImpl.SwitchPenToDfuModeAndWait: Pen has been switched to dfu mode");
+                }
+                finally
+                {
+                    dfuPen.Dispose();
+                }
 
                 return WaitForPenInMode(dfuApiPen.DeviceLocation, false);
             }
