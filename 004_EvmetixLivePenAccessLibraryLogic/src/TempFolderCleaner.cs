@@ -89,6 +89,7 @@ namespace Evmetix.Live.PenAccess.LibraryLogic {
             if (_cleanThread != null)
                 return;
             try {
+                stopThread = false;
                 _waitForStop = new ManualResetEvent(false);
                 // Start the InitializerThread
                 _cleanThread = new Thread(new ThreadStart(InitializerThread));
@@ -174,7 +175,12 @@ namespace Evmetix.Live.PenAccess.LibraryLogic {
 
                     foreach (string folder in keys) {
                         current = DateTime.UtcNow;
-                        if (current > binaryFolders[folder]) {
+                        DateTime expiry;
+                        bool expired;
+                        lock (binaryFolders) {
+                            expired = binaryFolders.TryGetValue(folder, out expiry) && current > expiry;
+                        }
+                        if (expired) {
                             //Folder is old. Remove it and from list
                             Util.RemoveTempFolder(folder);
                             // Dropping the entry keeps the folder from being deleted again or
