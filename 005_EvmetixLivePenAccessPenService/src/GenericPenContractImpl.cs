@@ -42,6 +42,7 @@ namespace Evmetix.Live.PenAccess.PenService
             }
             set
             {
+                _pen.Progressing -= new ProgressDelegate(_pen_Progressing);
                 _pen = value;
                 _pen.Progressing += new ProgressDelegate(_pen_Progressing);
             }
