@@ -28,6 +28,7 @@ namespace Evmetix.Live.PenAccess.PenService
 		/// Set only by the Instance getter.
 		/// </summary>
 		private static GenericPenManager _instance = null;
+		private static readonly object _instanceLock = new object();
 
 		/// <summary>
 		/// Drivers still waiting to initialize; each entry is removed once its driver reports
@@ -101,15 +102,21 @@ namespace Evmetix.Live.PenAccess.PenService
 	    
 
 	    /// <summary>
-	    /// Only drivers already in _penDrivers are unsubscribed and disposed here. The first
-	    /// exception ends the loop and is only logged.
+	    /// Ready and pending drivers are unsubscribed and disposed here, and the init thread stops
+	    /// retrying. The first exception ends the loop and is only logged.
 	    /// </summary>
 	    public void Dispose()
 		{
+			lock (_initLock)
+			{
+				_disposed = true;
+			}
 			try
 			{
+				List<IPenDriver> drivers = new List<IPenDriver>(_penDrivers.Values);
+				drivers.AddRange(_dumbPenDrivers.Values);
 				// Iterate through the driver list
-				foreach (IPenDriver d in _penDrivers.Values)
+				foreach (IPenDriver d in drivers)
 				{
 					// Unsubscribe to each driver event
 					d.PenConnected			-= new PenConnectedDelegate(DriverPenConnected);
@@ -141,9 +148,12 @@ namespace Evmetix.Live.PenAccess.PenService
 		{
 			get
 			{
-				if(_instance == null)
+				lock (_instanceLock)
 				{
-					_instance = new GenericPenManager();
+					if(_instance == null)
+					{
+						_instance = new GenericPenManager();
+					}
 				}
 				return _instance;
 			}
@@ -267,10 +277,13 @@ namespace Evmetix.Live.PenAccess.PenService
 		/// </summary>
 		public void SetTransferSpeed(double value)
 		{
-			_transferSpeed = value;
-			foreach (IPenDriver PenDriver in _penDrivers.Values)
+			lock (_lock)
 			{
-				PenDriver.SetTransferSpeed(_transferSpeed);
+				_transferSpeed = value;
+				foreach (IPenDriver PenDriver in _penDrivers.Values)
+				{
+					PenDriver.SetTransferSpeed(_transferSpeed);
+				}
 			}
 		}
 
@@ -284,8 +297,8 @@ namespace Evmetix.Live.PenAccess.PenService
 		#region Private methods
 
 		/// <summary>
-		/// Loops until InitializePenDrivers reports that no driver is pending, sleeping 5000 ms
-		/// between rounds.
+		/// Loops until InitializePenDrivers reports that no driver is pending or the manager is
+		/// disposed, sleeping 5000 ms between rounds.
 		/// </summary>
 		private void InitializerThread()
 		{
@@ -293,10 +306,13 @@ namespace Evmetix.Live.PenAccess.PenService
 			// Then the thread will shut down
 			while (true)
 			{
-				if (InitializePenDrivers())
+				lock (_initLock)
 				{
-					// Pen Drivers initialized, quit thread
-					return;
+					if (_disposed || InitializePenDrivers())
+					{
+						// Pen Drivers initialized or manager disposed, quit thread
+						return;
+					}
 				}
 
 				// Wait 5 seconds...
@@ -342,7 +358,14 @@ namespace Evmetix.Live.PenAccess.PenService
 				if (driverInitializeStatus)
 				{
 					// Driver initialized okay, move to list of complete drivers
-					_penDrivers.Add(driverItem.Key, driverItem.Value);
+					lock (_lock)
+					{
+						_penDrivers.Add(driverItem.Key, driverItem.Value);
+						if (_transferSpeed != Double.MaxValue)
+						{
+							driverItem.Value.SetTransferSpeed(_transferSpeed);
+						}
+					}
 					succeedList.Add(driverItem.Key);
 
 					// tryCount is 0 only in the first round. Failures are logged only then, and
@@ -509,9 +532,12 @@ namespace Evmetix.Live.PenAccess.PenService
 			}
 
 			// Try to find driver
-			if(_penDrivers.ContainsKey(driverType))
+			lock (_lock)
 			{
-				d = _penDrivers[driverType];
+				if(_penDrivers.ContainsKey(driverType))
+				{
+					d = _penDrivers[driverType];
+				}
 			}
 			
 			if(d == null)
@@ -532,10 +558,13 @@ namespace Evmetix.Live.PenAccess.PenService
 			List<BasicPen> basicPens	= new List<BasicPen>();
 
 			// Loop over active pen drivers
-			foreach (IPenDriver driver in _penDrivers.Values)
+			lock (_lock)
 			{
-				// Retrieve pens from driver
-				basicPens.AddRange(driver.EnumeratePens());
+				foreach (IPenDriver driver in _penDrivers.Values)
+				{
+					// Retrieve pens from driver
+					basicPens.AddRange(driver.EnumeratePens());
+				}
 			}
 
 			PAFLogger.Info(string.Format("GenericPenManager.EnumerateBasicPens: Pens number {0}", basicPens.Count));
@@ -551,9 +580,12 @@ namespace Evmetix.Live.PenAccess.PenService
 			List<BasicPen> basicPens	= new List<BasicPen>();
 
 			// Loop over active pen drivers
-			foreach (IPenDriver driver in _penDrivers.Values)
+			lock (_lock)
 			{
-				basicPens.AddRange(driver.EnumerateEmulatorPens());
+				foreach (IPenDriver driver in _penDrivers.Values)
+				{
+					basicPens.AddRange(driver.EnumerateEmulatorPens());
+				}
 			}
 
 			PAFLogger.Info(string.Format("GenericPenManager.EnumerateBasicEmulatorPens:  pens number {0}", basicPens.Count));
@@ -568,9 +600,12 @@ namespace Evmetix.Live.PenAccess.PenService
         /// </summary>
         static int tryCount = 0;
 	    /// <summary>
-	    /// Guards PenDriversFirstInit reads and writes between the init thread and callers.
+	    /// Guards PenDriversFirstInit, the ready driver dictionary and the transfer speed between
+	    /// the init thread and callers.
 	    /// </summary>
 	    private object _lock = new object();
+	    private readonly object _initLock = new object();
+	    private bool _disposed;
 		#endregion
 	}
 }
