@@ -13,6 +13,7 @@ namespace Evmetix.Live.PenAccess.PenService
     class PenServiceManager
     {
         private static PenServiceManager _instance;
+        private static readonly object _instanceLock = new object();
         private GenericPenServices _genericPenServices;
         private EmulatedPenServices _emulatesPenServices;
         private PenUpgraderServices _upgradeServices;
@@ -38,7 +39,7 @@ namespace Evmetix.Live.PenAccess.PenService
         public static PenServiceManager Instance
         {
             // The instance is created on first read and reused afterwards.
-            get { return _instance ?? (_instance = new PenServiceManager()); }
+            get { lock (_instanceLock) { return _instance ?? (_instance = new PenServiceManager()); } }
         }
 
         public GenericPenServices GenericPenServices
