@@ -162,6 +162,8 @@ namespace Evmetix.Live.PenAccess.PenService
             catch (Exception e)
             {
                 PAFLogger.Error(string.Format("PenServices.StartService: Service {0} failed to open!", serviceUrl), e);
+                if (serviceHost != null)
+                    serviceHost.Abort();
                 throw;
             }
             return serviceHost;
