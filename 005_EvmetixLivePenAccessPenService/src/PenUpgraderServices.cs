@@ -70,6 +70,10 @@ namespace Evmetix.Live.PenAccess.PenService
         public FwPackageInfo ValidateFirmware(byte[] firmwareData)
         {
             var penInfo = new FwPackageInfo();
+            if (_penUpgrader == null)
+            {
+                throw ErrorFactory.CreateFaultException(PEN_ERROR.PAF_PENOPERATIONNOTSUPPORTED);
+            }
             if (_penUpgrader.ValidateFirmaware(firmwareData, ref penInfo))
             {
                 return penInfo;
@@ -142,6 +146,7 @@ namespace Evmetix.Live.PenAccess.PenService
             catch (System.Exception ex)
             {
                 PAFLogger.Error(String.Format("Failed to abort upgrade for pen"), ex);
+                throw;
             }
         }
 
