@@ -25,9 +25,13 @@ namespace InTheHand.Net.Bluetooth
         public BluetoothDeviceInfo Device { get; set; }
     }
 
-    public class BluetoothWin32Events
+    public class BluetoothWin32Events : IDisposable
     {
         public event EventHandler<BluetoothWin32RadioInRangeEventArgs> InRange;
         public event EventHandler<BluetoothWin32RadioOutOfRangeEventArgs> OutOfRange;
+
+        public void Dispose()
+        {
+        }
     }
 }

@@ -59,7 +59,16 @@ namespace Evmetix.Live.PenDriver
         void _DongleEvents_RadioDown()
         {
             Logger.Debug("Bluetooth dongle is down.");
-            _managedPens.Clear();
+            lock (_managedPens)
+            {
+                foreach (BluetoothClient client in _managedClients.Values)
+                {
+                    client.Close();
+                    client.Dispose();
+                }
+                _managedClients.Clear();
+                _managedPens.Clear();
+            }
             UnRegisterEvmetixApeService();
         }
 
@@ -83,6 +92,7 @@ namespace Evmetix.Live.PenDriver
             {
                 _bluetoothEvents.InRange -= bluetoothEvents_InRange;
                 _bluetoothEvents.OutOfRange -= bluetoothEvents_OutOfRange;
+                _bluetoothEvents.Dispose();
 
                 if (_listener != null)
                 {
@@ -164,8 +174,11 @@ namespace Evmetix.Live.PenDriver
 
                 if (pen != null)
                 {
-                    _managedPens.Add(client.RemoteEndPoint.Address, pen);
-                    _managedClients.Add(client.RemoteEndPoint.Address, client);
+                    lock (_managedPens)
+                    {
+                        _managedPens.Add(client.RemoteEndPoint.Address, pen);
+                        _managedClients.Add(client.RemoteEndPoint.Address, client);
+                    }
                     FireConnectEventDelegate FireConnectEvent = this.FireConnectEvent;
                     if (pen != null && FireConnectEvent != null)
                     {
@@ -229,11 +242,15 @@ namespace Evmetix.Live.PenDriver
                 }
                 if (pen != null)
                 {
-                    _managedPens.Remove(pareidolia);
-                    BluetoothClient client = _managedClients[pareidolia];
+                    BluetoothClient client;
+                    lock (_managedPens)
+                    {
+                        _managedPens.Remove(pareidolia);
+                        client = _managedClients[pareidolia];
+                        _managedClients.Remove(pareidolia);
+                    }
                     client.Close();
                     client.Dispose();
-                    _managedClients.Remove(pareidolia);
                     pen.Disconnect();
                     pen.SendDisconnectEvent();
                 }
