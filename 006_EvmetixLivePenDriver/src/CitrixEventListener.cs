@@ -166,6 +166,7 @@ namespace Evmetix.Live.PenDriver
                 catch (Exception exc)
                 {
                     Logger.Error("CitrixEventListener" + exc.Message);
+                    cancellationToken.WaitHandle.WaitOne(1000);
                     continue;
                 }
                 try
@@ -192,7 +193,7 @@ namespace Evmetix.Live.PenDriver
                             case PackageType.RESULT_TYPE:
                                 if (deserializedPackage.PackageValue[0] != (Byte)Result.SUCCESS)
                                 {
-                                    Logger.Error("Get error during communication." + deserializedPackage.PackageValue);
+                                    Logger.Error("Get error during communication." + deserializedPackage.PackageValue[0]);
                                 }
                                 else
                                 {
