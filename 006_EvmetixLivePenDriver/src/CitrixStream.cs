@@ -187,6 +187,11 @@ namespace Evmetix.Live.PenDriver
             int waitTime = 0;
             byte[] data = null;
             Logger.Info("CitrixStream.Read: stream read timeout "+ReadTimeout);
+            if (_readerTask == null)
+            {
+                CancellationToken token = _cancellationTokenSource.Token;
+                _readerTask = Task.Factory.StartNew(() => VirtualChannelReader(token), TaskCreationOptions.LongRunning);
+            }
             for (int aval = AvailableBytes; count > aval; aval = AvailableBytes)
             {
                 System.Threading.Thread.Sleep(100);
@@ -269,6 +274,7 @@ namespace Evmetix.Live.PenDriver
             catch(Exception e)
             {
                 Logger.Error("Error happens while writing data to citrix chanell" + e.Message );
+                throw;
             }
         }
 
