@@ -36,9 +36,18 @@ namespace Evmetix.Live.PenDriver
                     {
                         var sourceFactory = new FactoryPen(this, new ClientCommandsFactory());
                         var pipeClient = new NamedPipeClientStream(pipeName);
-                        pipeClient.Connect(ConnectTimeout);
-                        sourceFactory.Connect(pipeClient);
-                        Pen newPen = sourceFactory.CreatePen();
+                        Pen newPen;
+                        try
+                        {
+                            pipeClient.Connect(ConnectTimeout);
+                            sourceFactory.Connect(pipeClient);
+                            newPen = sourceFactory.CreatePen();
+                        }
+                        catch
+                        {
+                            pipeClient.Dispose();
+                            throw;
+                        }
                         _managedPensDictionary.Add(pipeName, newPen);
                     }
                     catch (Common.Ape.Exceptions.ProtocolException ex)
@@ -157,13 +166,28 @@ namespace Evmetix.Live.PenDriver
                     {
                         Logger.Info("Pipe Client Ready!");
                     }
-                    pipeClient.Connect(ConnectTimeout);
-                    sourceFactory.Connect(pipeClient);
-                    Pen newPen = sourceFactory.CreatePen();
+                    Pen newPen;
+                    try
+                    {
+                        pipeClient.Connect(ConnectTimeout);
+                        sourceFactory.Connect(pipeClient);
+                        newPen = sourceFactory.CreatePen();
+                    }
+                    catch
+                    {
+                        pipeClient.Dispose();
+                        throw;
+                    }
 
                     lock (_managedPensDictionary)
                     {
-                        _managedPensDictionary.Add(pipeName, newPen);
+                        Pen oldPen;
+                        if (_managedPensDictionary.TryGetValue(pipeName, out oldPen) && null != oldPen)
+                        {
+                            oldPen.Disconnect();
+                            oldPen.SendDisconnectEvent();
+                        }
+                        _managedPensDictionary[pipeName] = newPen;
                     }
 
                     handler(this, newPen);
