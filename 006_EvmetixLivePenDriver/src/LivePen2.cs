@@ -338,9 +338,12 @@ namespace Evmetix.Live.PenDriver
 
                 if (ProductId != 1808)
                 {
-                    var bitmap = Utility.CreateBitmapBinary(newName, new System.Drawing.Font("Arial", 10.0f), true,
-                                                            currentSettings.LeftHand);
-                    Put(new MemoryStream(bitmap), "display.bin");
+                    using (var font = new System.Drawing.Font("Arial", 10.0f))
+                    {
+                        var bitmap = Utility.CreateBitmapBinary(newName, font, true,
+                                                                currentSettings.LeftHand);
+                        Put(new MemoryStream(bitmap), "display.bin");
+                    }
                 }
             }
             catch (Exception)
