@@ -221,8 +221,11 @@ namespace Evmetix.Live.PenDriver
 
                 if (this.ProductId != 1808)
                 {
-                    byte[] display = Utility.CreateBitmapBinary(newName, new System.Drawing.Font("Arial", 10), true, penSettings.LeftHand);
-                    Put(new MemoryStream(display), "display.bin");
+                    using (System.Drawing.Font displayFont = new System.Drawing.Font("Arial", 10))
+                    {
+                        byte[] display = Utility.CreateBitmapBinary(newName, displayFont, true, penSettings.LeftHand);
+                        Put(new MemoryStream(display), "display.bin");
+                    }
                 }
             }
             catch (Exception)
