@@ -251,7 +251,9 @@ namespace Evmetix.Live.PenDriver
 
                 if (this.ProductId != 1808)
                 {
-                    byte[] display = Utility.CreateBitmapBinary(newName, new System.Drawing.Font("Arial", 10), true, penSettings.LeftHand);
+                    byte[] display;
+                    using (System.Drawing.Font font = new System.Drawing.Font("Arial", 10))
+                        display = Utility.CreateBitmapBinary(newName, font, true, penSettings.LeftHand);
                     Put(new MemoryStream(display), "display.bin");
                 }
             }
