@@ -30,10 +30,10 @@ namespace Evmetix.Live.PenDriver {
                     _penInstance._clientCommands.ProgressEvent += _penInstance.ApeProgressEventHandler;
                     Logger.Info("Lower level call Get in pen using object id:" + objectId);                    
                     memoryStream = _penInstance._clientCommands.GetRequest(objectId);
-                    memoryStream.Position = 0;                    
                     if (memoryStream == null) {
                         memoryStream = new MemoryStream(0);
                     }
+                    memoryStream.Position = 0;                    
                     
                 }
                 catch (StatusCodeException e) {
@@ -44,7 +44,8 @@ namespace Evmetix.Live.PenDriver {
                     throw;
                 }
                 finally {
-                    _penInstance._clientCommands.ProgressEvent -= _penInstance.ApeProgressEventHandler;
+                    if (_penInstance._clientCommands != null)
+                        _penInstance._clientCommands.ProgressEvent -= _penInstance.ApeProgressEventHandler;
                 }
 
                 return memoryStream;
@@ -78,7 +79,8 @@ namespace Evmetix.Live.PenDriver {
                     throw;
                 }
                 finally {
-                    _penInstance._clientCommands.ProgressEvent -= _penInstance.ApeProgressEventHandler;
+                    if (_penInstance._clientCommands != null)
+                        _penInstance._clientCommands.ProgressEvent -= _penInstance.ApeProgressEventHandler;
                 }
             }
         }
