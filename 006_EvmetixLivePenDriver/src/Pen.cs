@@ -162,7 +162,9 @@ namespace Evmetix.Live.PenDriver
             // Subscribed before ForgetAll clears pen's reference; this instance already holds the
             // same command object, so it stays reachable.
             _clientCommands.NotificationEvent += NotifyMessageHandler;
+            _clientCommands.SerialPortBrokenEvent += SerialPortBrokenEventHandler;
             cachedNotifications = pen.cachedNotifications;
+            InstanceCount++;
 
             pen.ForgetAll();
         }
@@ -177,6 +179,7 @@ namespace Evmetix.Live.PenDriver
         {
             _clientCommands.NotificationEvent -= NotifyMessageHandler;
             _clientCommands.ProgressEvent -= ApeProgressEventHandler;
+            _clientCommands.SerialPortBrokenEvent -= SerialPortBrokenEventHandler;
             SystemEvents.PowerModeChanged -= SystemEventsPowerModeChanged;
             _clientCommands = null;
             _penStream = null;
@@ -299,7 +302,8 @@ namespace Evmetix.Live.PenDriver
         volatile bool _isConnected = false;
         private volatile bool _isConnectedNotified = false;
         /// <summary>
-        /// Number of live instances, incremented by Initialize and decremented by the finalizer.
+        /// Number of live instances, incremented by Initialize and the copy constructor and
+        /// decremented by the finalizer.
         /// </summary>
         internal static int InstanceCount = 0;
 
@@ -382,7 +386,7 @@ namespace Evmetix.Live.PenDriver
             Int32 length = (int)objectItself.Length;   // possible error here but requirement of cached values is low
             MemoryStream buffer = new MemoryStream(length);
             objectItself.Position = 0;
-            objectItself.CopyTo(buffer, length);        // ref copy, to not affect any dependencies (like caller)
+            objectItself.CopyTo(buffer);        // ref copy, to not affect any dependencies (like caller)
             objectItself.Position = 0;
             _cacheDictionary[objectName].Value = buffer;
         }
@@ -402,7 +406,7 @@ namespace Evmetix.Live.PenDriver
                 Int32 length = (int)_cacheDictionary[objectName].Value.Length;  // possible error here but requirement of cached values is low
                 MemoryStream buffer = new MemoryStream(length);
                 _cacheDictionary[objectName].Value.Position = 0;
-                _cacheDictionary[objectName].Value.CopyTo(buffer, length);        // ref copy, to not affect any dependencies (like result)
+                _cacheDictionary[objectName].Value.CopyTo(buffer);        // ref copy, to not affect any dependencies (like result)
                 return buffer;
             }
             return null;
@@ -468,7 +472,8 @@ namespace Evmetix.Live.PenDriver
                 }
                 finally
                 {
-                    _clientCommands.ProgressEvent -= ApeProgressEventHandler;
+                    if (_clientCommands != null)
+                        _clientCommands.ProgressEvent -= ApeProgressEventHandler;
                 }
                 return retval;
             }
@@ -507,7 +512,8 @@ namespace Evmetix.Live.PenDriver
                 }
                 finally
                 {
-                    _clientCommands.ProgressEvent -= ApeProgressEventHandler;
+                    if (_clientCommands != null)
+                        _clientCommands.ProgressEvent -= ApeProgressEventHandler;
                 }
             }
         }
