@@ -112,10 +112,13 @@ namespace Evmetix.Live.PenDriver
                     Logger.Info("Trying to reconnect pen at " + portName);
 
                     var serialPort = OpenPenPort(portName);
-                    serialPort.ReadTimeout = ReadWriteTimeout;
-                    serialPort.WriteTimeout = ReadWriteTimeout;
-                    pen.KeepSerialPort(serialPort);
-                    result = serialPort.BaseStream;
+                    if(serialPort != null && serialPort.IsOpen)
+                    {
+                        serialPort.ReadTimeout = ReadWriteTimeout;
+                        serialPort.WriteTimeout = ReadWriteTimeout;
+                        pen.KeepSerialPort(serialPort);
+                        result = serialPort.BaseStream;
+                    }
                 }
             }
 
