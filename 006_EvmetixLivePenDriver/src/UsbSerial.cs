@@ -92,7 +92,7 @@ namespace Evmetix.Live.PenDriver
                 var hDevInfo = Win32Wrapper.SetupDiGetClassDevs(IntPtr.Zero, "USB", IntPtr.Zero,
                     (int)
                         (Win32Wrapper.DIGCF.DIGCF_PRESENT | Win32Wrapper.DIGCF.DIGCF_ALLCLASSES));
-                if (hDevInfo.ToInt32() == Win32Wrapper.INVALID_HANDLE_VALUE)
+                if (hDevInfo.ToInt64() == Win32Wrapper.INVALID_HANDLE_VALUE)
                 {
                     throw new Exception("Failed to call SetupDiGetClassDevs");
                 }
@@ -166,7 +166,7 @@ namespace Evmetix.Live.PenDriver
                                                                          0,
                                                                          (uint)Win32Wrapper.DIREG.DIREG_DEV,
                                                                          (uint)Win32Wrapper.REGKEYSECURITY.KEY_READ);
-                if (regKeyDevice.ToInt32() == Win32Wrapper.INVALID_HANDLE_VALUE)
+                if (regKeyDevice.ToInt64() == Win32Wrapper.INVALID_HANDLE_VALUE)
                 {
                     throw new Exception("Failed to call SetupDiOpenDevRegKey");
                 }
