@@ -79,9 +79,15 @@ namespace Evmetix.nPGCAdapter
         {
             IntPtr strokeHandle = IntPtr.Zero;
             PgcAdapterException.RaiseIfNotSucceeded(PgcAdapterInternalCApi.CreatePageStfStrokes(ref strokeHandle, UtfConvert.StringToUtf8(pageAddress), stfBuffer, stfBuffer.Length));
-            PgcAdapterException.RaiseIfNotSucceeded(PgcAdapterInternalCApi.AddPageStrokes(_pgcHandle, strokeHandle));
-            _strokesAdded = true;
-            PgcAdapterInternalCApi.FreePageStfStrokes(ref strokeHandle);
+            try
+            {
+                PgcAdapterException.RaiseIfNotSucceeded(PgcAdapterInternalCApi.AddPageStrokes(_pgcHandle, strokeHandle));
+                _strokesAdded = true;
+            }
+            finally
+            {
+                PgcAdapterInternalCApi.FreePageStfStrokes(ref strokeHandle);
+            }
         }
         /// <summary>
         /// Set the specified property to a string value
