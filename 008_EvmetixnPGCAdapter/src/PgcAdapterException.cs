@@ -84,7 +84,8 @@ namespace Evmetix.nPGCAdapter
             PGCADAPTER_ERROR apdError = PGCADAPTER_ERROR.PGCADAPTER_API_UNDEFINED_ERROR;
             try
             {
-                apdError = (PGCADAPTER_ERROR)Enum.ToObject(typeof(PGCADAPTER_ERROR), errorCode);
+                if (Enum.IsDefined(typeof(PGCADAPTER_ERROR), errorCode))
+                    apdError = (PGCADAPTER_ERROR)Enum.ToObject(typeof(PGCADAPTER_ERROR), errorCode);
             }
             catch (Exception)
             {

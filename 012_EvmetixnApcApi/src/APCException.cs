@@ -48,7 +48,8 @@ namespace Evmetix.nApcApi
 
             try
             {
-                apcFaultError = (PENSDK_ERROR)Enum.ToObject(typeof(PENSDK_ERROR), errorCode);
+                if (Enum.IsDefined(typeof(PENSDK_ERROR), (short)errorCode))
+                    apcFaultError = (PENSDK_ERROR)Enum.ToObject(typeof(PENSDK_ERROR), errorCode);
             }
             catch (Exception)
             {}
