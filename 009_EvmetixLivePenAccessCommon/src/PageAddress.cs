@@ -179,6 +179,8 @@ namespace Evmetix.Live.PenAccess.Common
         /// </summary>
         public bool Includes(PageAddress address)
         {
+            if (this._encrypted != address._encrypted)
+                return false;
             for (int i = 4; i >= 0; i--)
             {
                 if (this._ap[i] != address._ap[i])
@@ -197,7 +199,7 @@ namespace Evmetix.Live.PenAccess.Common
         /// </summary>
         public bool IsEqual(PageAddress address)
         {
-            return (this._encrypted == address._encrypted && this._encrypted) || (this._ap[EvmetixSection] == address._ap[EvmetixSection] && this._ap[EvmetixSegment] == address._ap[EvmetixSegment] && this._ap[EvmetixShelf] == address._ap[EvmetixShelf] && this._ap[EvmetixBook] == address._ap[EvmetixBook] && this._ap[EvmetixPage] == address._ap[EvmetixPage]);
+            return this._encrypted == address._encrypted && (this._encrypted || (this._ap[EvmetixSection] == address._ap[EvmetixSection] && this._ap[EvmetixSegment] == address._ap[EvmetixSegment] && this._ap[EvmetixShelf] == address._ap[EvmetixShelf] && this._ap[EvmetixBook] == address._ap[EvmetixBook] && this._ap[EvmetixPage] == address._ap[EvmetixPage]));
         }
 
         /// <summary>
@@ -219,6 +221,7 @@ namespace Evmetix.Live.PenAccess.Common
                 throw new FormatException("Format of address is not correct");
             }
 
+            _useSection = length == 5;
             addresses = addresses.Reverse().ToArray();
 
             for (int i = 0; i < length; i++)
@@ -235,6 +238,7 @@ namespace Evmetix.Live.PenAccess.Common
                 {
                     if (addresses[i] == Asterisk)
                     {
+                        _ap[i] = AllId;
                         continue;
                     }
                     else
