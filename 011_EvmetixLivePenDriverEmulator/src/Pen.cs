@@ -824,7 +824,9 @@ namespace Evmetix.Live.PenDriver.Emulator
                 battery = statusJson.battery,
                 charging = statusJson.charging,
                 hasCA = statusJson.hasCA,
-                encrOn = statusJson.encrOn
+                encrOn = statusJson.encrOn,
+                shipmentMode = statusJson.shipmentMode,
+                btDisc = statusJson.btDisc
             };
 
             using (MemoryStream memStream1 = JsonSerializer.CreateStatusStream(status))
@@ -867,7 +869,9 @@ namespace Evmetix.Live.PenDriver.Emulator
                 battery = statusJson.battery,
                 charging = statusJson.charging,
                 hasCA = (ca != null) && (ca.newCA.Length > 0),
-                encrOn = (encrKey != null) && (encrKey.name.Length != 0) && (encrKey.serial != 0) && (encrKey.mod.Length != 0) && (encrKey.exp.Length != 0) && (encrKey.signature.Length != 0)
+                encrOn = (encrKey != null) && (encrKey.name.Length != 0) && (encrKey.serial != 0) && (encrKey.mod.Length != 0) && (encrKey.exp.Length != 0) && (encrKey.signature.Length != 0),
+                shipmentMode = statusJson.shipmentMode,
+                btDisc = statusJson.btDisc
             };
 
             using (MemoryStream memStream1 = JsonSerializer.CreateStatusStream(status))
@@ -898,6 +902,7 @@ namespace Evmetix.Live.PenDriver.Emulator
                 newBitmap = new Bitmap(_bitmapWidth, _bitmapHeight);
                 Graphics g = Graphics.FromImage(newBitmap);
                 g.FillRectangle(Brushes.Black, 0, 0, newBitmap.Width, newBitmap.Height);
+                g.Dispose();
 
                 if (this.RawBitmap == null)
                 {
