@@ -64,7 +64,8 @@ namespace Evmetix.Live.PenDriver.Emulator
         public void Add(Pen pen)
         {
             Logger.Info("An imaginary pen with id " + pen.Id + " was added to the emulator");
-            _pens.Add(pen);
+            lock (_pens)
+                _pens.Add(pen);
         }
 
         internal void AddAndConnect(Pen pen)
@@ -75,11 +76,14 @@ namespace Evmetix.Live.PenDriver.Emulator
 
         public void Remove(Pen pen)
         {
-            if (!_pens.Exists(p => p == pen))
-                return;
-            if (pen.Connected)
-                pen.Disconnect();
-            _pens.Remove(pen);
+            lock (_pens)
+            {
+                if (!_pens.Exists(p => p == pen))
+                    return;
+                if (pen.Connected)
+                    pen.Disconnect();
+                _pens.Remove(pen);
+            }
         }
 
         public Pen Find(Pen pen)
@@ -118,10 +122,13 @@ namespace Evmetix.Live.PenDriver.Emulator
             Logger.Info("Rebooting (disconnecting) pen with id: " + pen.Id);
             pen.Disconnect();
             Thread.Sleep(2000);
-            if (_pens.Contains(pen))
+            lock (_pens)
             {
-                pen.Connect();
-                Logger.Info("Pen rebooted (connecting) pen with id: " + pen.Id);
+                if (_pens.Contains(pen))
+                {
+                    pen.Connect();
+                    Logger.Info("Pen rebooted (connecting) pen with id: " + pen.Id);
+                }
             }
         }
 
