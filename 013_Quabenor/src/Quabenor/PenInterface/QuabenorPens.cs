@@ -336,6 +336,14 @@ namespace Quabenor.PenInterface
                 keepRunning = false;
                 System.Threading.Monitor.Pulse(pendingEvents);
             }
+
+            if (m_Smartpens != null)
+            {
+                m_Smartpens.SmartpenAttachNormalEvent -= new Smartpens.SmartpenChangeCallback(m_Smartpens_SmartpenAttachNormalEvent);
+                m_Smartpens.SmartpenDetachNormalEvent -= new Smartpens.SmartpenChangeCallback(m_Smartpens_SmartpenDetachNormalEvent);
+                m_Smartpens.Destroy();
+                m_Smartpens = null;
+            }
         }
 
         #endregion
