@@ -38,7 +38,7 @@ namespace lanmeRel
             {
                 if (sw == null)
                 {
-                    sw = new StreamWriter(new FileStream("lanmeRel.log", FileMode.OpenOrCreate));
+                    sw = new StreamWriter(new FileStream("lanmeRel.log", FileMode.Append));
                 }
             }
         }
