@@ -549,7 +549,6 @@ namespace lanmeRel
 			if (bufptr > 0)
 			{
 				this.flushBuffer();
-				bufptr = 0;
 			}
 			if (writeState.stfptr > 0)
 			{
