@@ -123,7 +123,7 @@ namespace PenFirmwareUpdate
             // 初期状態設定
             pbUpdate.Minimum = 0;
             // アップデートできれば100％にする
-            pbUpdate.Maximum = 75;
+            pbUpdate.Maximum = 100;
             // The mode letter, percentage and counter labels exist for diagnosis and stay hidden
             // in normal use.
             lblMode.Visible = false;
@@ -294,8 +294,8 @@ namespace PenFirmwareUpdate
         {
             // 0～100に収める
             if (value < pbUpdate.Minimum) value = pbUpdate.Minimum;
-            // The bar's maximum is 75, not 100. For example, a percent of 90 is clamped to 75 and
-            // fills the bar, while the label still reads "90 %".
+            // The bar's maximum is 100, so the bar matches the percentage shown on the label;
+            // only values outside that range are clamped.
             if (value > pbUpdate.Maximum) value = pbUpdate.Maximum;
 
             pbUpdate.Value = value;
@@ -341,7 +341,8 @@ namespace PenFirmwareUpdate
                     if (penUpgrader != null)
                     {
                         // Shows the package version actually being written.
-                        writeUpdateVersion(penUpgrader.PackageVersion);
+                        lbUpdateVersion.Invoke(
+                            new D_setTextProgress(writeUpdateVersion), new object[] { penUpgrader.PackageVersion });
 
                         //OnProgress methodにアップデートの進行状態を通知する.
                         penUpgrader.Progress += new ApiProgressDelegate(OnPenProgress);
