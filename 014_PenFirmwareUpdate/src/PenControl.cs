@@ -18,7 +18,7 @@ namespace PenFirmwareUpdate {
 			try {
 				return penman.EnumeratePens();
 			} catch {
-				return null;
+				return new IPen[0];
 			} finally {
 				penman.Dispose();
 				penman = null;
@@ -45,7 +45,7 @@ namespace PenFirmwareUpdate {
 			} catch {
 				return false;
 			} finally {
-				penman.Dispose();
+				if (penman != null) penman.Dispose();
 				penman = null;
 			}
 		}
@@ -64,6 +64,7 @@ namespace PenFirmwareUpdate {
 					pen_maintenance.FactoryReset();
 				}
 			} catch {
+				return false;
 			} finally {
 				pens.Clear();
 				pens = null;
