@@ -227,7 +227,7 @@ namespace Evmetix.Live.PenDriver
             try
             {
                 Pen pen = null;
-                BluetoothAddress pareidolia = null;
+                BluetoothAddress address = null;
                 lock (_managedPens)
                 {
                     foreach (KeyValuePair<BluetoothAddress, Pen> pair in _managedPens)
@@ -235,7 +235,7 @@ namespace Evmetix.Live.PenDriver
                         if (pair.Value.Id == id)
                         {
                             pen = pair.Value;
-                            pareidolia = pair.Key;
+                            address = pair.Key;
                             break;
                         }
                     }
@@ -245,9 +245,9 @@ namespace Evmetix.Live.PenDriver
                     BluetoothClient client;
                     lock (_managedPens)
                     {
-                        _managedPens.Remove(pareidolia);
-                        client = _managedClients[pareidolia];
-                        _managedClients.Remove(pareidolia);
+                        _managedPens.Remove(address);
+                        client = _managedClients[address];
+                        _managedClients.Remove(address);
                     }
                     client.Close();
                     client.Dispose();
