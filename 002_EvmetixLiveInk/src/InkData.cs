@@ -1,51 +1,46 @@
-using Evmetix.Live.Ink.DocumentModel;
+using System.Collections.Generic;
+using System.Linq;
+using Evmetix.Live.Common;
 
-namespace Evmetix.Live.Ink
-{
-    /// <summary>
-    /// Base class for storing ink data in a hierarchical order. There are many levels of possible ink data items but to be able to view each "page(note/picture)" separately they are divided
-    /// in a page level.
-    /// </summary>
-    public abstract partial class InkItem
-    {
-        #region fields
+namespace Evmetix.Live.Ink {
+    public class InkData {
+        public PenId PenId { get; set; }
+        public StrokesFormat StrokesFileVersion { get; set; }
+        public byte MajorVersion { get; internal set; }
+        public byte MinorVersion { get; internal set; }
+        Dictionary<PenPropertyID, Value> penProperties = new Dictionary<PenPropertyID, Value>();
 
-        protected InkData _owner;
-
-        #endregion fields
-        #region construction
-
-        #endregion construction
-    }
-
-
-
-
-    /// <summary>
-    /// Represent BatteryCritical ink data.
-    /// </summary>
-    public class BatteryCriticalItem : InkItem
-    {
-        /// <summary>
-        /// Time when battery critical message was received.
-        /// </summary>
-        public ulong Time { get; set; }
-
-        /// <summary>
-        /// Constructor with default values (time=0).
-        /// </summary>
-        public BatteryCriticalItem()
-            : this(null)
-        {
+        public InkData() {
+            InkItems = new List<InkItem>();
+            FinishingPidgetInfo = new FinishingPidgetInfo();
         }
 
-        /// <summary>
-        /// Constructor with reference to current ink data.
-        /// </summary>
-        public BatteryCriticalItem(InkData owner) : base(owner)
-        {
+        public List<InkItem> InkItems { get; set; }
+        public FinishingPidgetInfo FinishingPidgetInfo { get; set; }
+
+
+        internal void AddPenProperty( PenPropertyID propertyId, Value value ) {
+            penProperties.Add( propertyId, value );
+        }
+
+        public Value GetPenProperty( PenPropertyID propertyID ) {
+            return new Value( penProperties[propertyID] );
+        }
+
+        public void SetPenProperty( PenPropertyID propertyID, Value value ) {
+            penProperties[propertyID] = value;
+        }
+
+        public bool HasPenProperty( PenPropertyID propertyID ) {
+            return penProperties.ContainsKey( propertyID );
+        }
+
+        public Dictionary<PenPropertyID, Value> PenProperties {
+            get {
+                var propertyDict = penProperties.ToDictionary( entry => entry.Key, entry => entry.Value );
+
+                return propertyDict;
+            }
         }
     }
-
-
 }
