@@ -1,5 +1,5 @@
 // Stand-in for the Evmetix.nApdApi library, the wrapper of the native decoder of PGC 1.1 pen data
-// that 002's Pgc11Parser reads. Neither the wrapper nor its native decoder is here, so PenData
+// that Evmetix.Live.Ink's Pgc11Parser reads. Neither the wrapper nor its native decoder is here, so PenData
 // refuses every buffer; the rest of the ink library (STF reading and writing, the ink model) runs.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for the Evmetix.nPadReader library, the reader of PAD page-layout documents that 002's
+// Stand-in for the Evmetix.nPadReader library, the reader of PAD page-layout documents that Evmetix.Live.Ink's
 // PadDocumentImpl builds its document model from. The reader is not here, so Pad refuses every
 // document; the rest of the ink library runs.
 using System;

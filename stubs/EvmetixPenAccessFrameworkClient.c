@@ -1,9 +1,9 @@
 /*
  * Stand-in for the native pen access client library (EvmetixPenAccessFrameworkClient.dll) that
- * 009's InternalCAPI declares and that 003's PenManager, pen classes and LicenseManager call. The
+ * Evmetix.Live.PenAccess.Common's InternalCAPI declares and that Evmetix.Live.PenAccess.Client's PenManager, pen classes and LicenseManager call. The
  * real library reaches the pens of this machine; it is not here and neither is a pen, so this one
  * also stands in for the device: one attached USB pen (a professional pen, no real device) held in
- * memory for the life of the process. It reads firmware packages in the format of 001's
+ * memory for the life of the process. It reads firmware packages in the format of Evmetix.Live.Common's
  * FirmwareUtil ("EVFW", int32 vendor id, int32 product id, the version as a length-prefixed
  * string, then the pen binary) from the bytes it is given, and reports the pen reconnecting after
  * an upgrade. Every licence update is refused. It holds only the entry points these jobs reach.

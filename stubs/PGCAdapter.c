@@ -1,8 +1,8 @@
 /*
- * Stand-in for the native PGC adapter library behind 008's Evmetix.nPGCAdapter, which writes
- * pen strokes in the PGC 1.1 format for 002's Pgc11Writer. That format and its library are not
+ * Stand-in for the native PGC adapter library behind Evmetix.nPGCAdapter, which writes
+ * pen strokes in the PGC 1.1 format for Evmetix.Live.Ink's Pgc11Writer. That format and its library are not
  * here, so no PGC can be created: CreatePGC fails with PGCADAPTER_API_FAIL and GetApiVersion names
- * the stand-in. Every other entry point that 008 declares refuses in the same way, and the
+ * the stand-in. Every other entry point that Evmetix.nPGCAdapter declares refuses in the same way, and the
  * free functions have nothing to free, so a refused PGC stays a clean error.
  */
 #include <stdlib.h>

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native APC pen SDK (ApcApi) behind 012's Evmetix.nApcApi, which the pen
+ * Stand-in for the native APC pen SDK (ApcApi) behind Evmetix.nApcApi, which the pen
  * service's APC pen driver starts. The SDK reaches USB pens and pens in firmware upgrade mode;
  * no such pen is attached here, so it starts and stops, reports its version and never calls the
  * attach callbacks. It holds only the entry points of that start and stop.
