@@ -109,24 +109,24 @@ namespace Evmetix.Live.PenAccess.Client
                                     var channel = _diagnosicChannelFactory.CreateChannel();
                                     try
                                     {
-                                    //lets wait for service drivers to be settled
-                                    for (int i = 1; i <= 20; ++i)
-                                    {
-                                        PAFLogger.Info(String.Format("ServiceMonitor: Waiting for pen drivers to be initialized. Attempt: {0}", i));
-                                        if (channel.PenDriversInitialized())
+                                        //lets wait for service drivers to be settled
+                                        for (int i = 1; i <= 20; ++i)
                                         {
-                                            PAFLogger.Info("ServiceMonitor: Notifying interested parties...");
-                                            if (ServiceRestarted != null)
+                                            PAFLogger.Info(String.Format("ServiceMonitor: Waiting for pen drivers to be initialized. Attempt: {0}", i));
+                                            if (channel.PenDriversInitialized())
                                             {
-                                                ServiceRestarted();
+                                                PAFLogger.Info("ServiceMonitor: Notifying interested parties...");
+                                                if (ServiceRestarted != null)
+                                                {
+                                                    ServiceRestarted();
+                                                }
+                                                _lastStartTime = newStartingTime;
+                                                break;
                                             }
-                                            _lastStartTime = newStartingTime;
-                                            break;
+                                            Thread.Sleep(1000);
                                         }
-                                        Thread.Sleep(1000);
-                                    }
-                                    var channelObject = channel as IClientChannel;
-                                    channelObject.Close();
+                                        var channelObject = channel as IClientChannel;
+                                        channelObject.Close();
                                     }
                                     catch
                                     {
