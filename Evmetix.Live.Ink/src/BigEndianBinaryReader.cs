@@ -16,64 +16,56 @@ namespace Evmetix.Live.Ink
         public override short ReadInt16() 
         {
             byte[] endian = new byte[2];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToInt16(endian, 0);
         }
         public override ushort ReadUInt16()
         {
             byte[] endian = new byte[2];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToUInt16(endian, 0);
         }
         public override int ReadInt32()
         {
             byte[] endian = new byte[4];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToInt32(endian, 0);
         }
         public override uint ReadUInt32()
         {
             byte[] endian = new byte[4];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToUInt32(endian, 0);
         }
         public override long ReadInt64()
         {
             byte[] endian = new byte[8];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToInt64(endian, 0);
         }
         public override ulong ReadUInt64()
         {
             byte[] endian = new byte[8];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToUInt64(endian, 0);
         }
         public override float ReadSingle()
         {
             byte[] endian = new byte[4];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToSingle(endian, 0);
         }
         public override double ReadDouble()
         {
             byte[] endian = new byte[8];
-            for (int i = 0; i < endian.Length; i++)
-                endian[i] = this.ReadByte();
+            ReadExactly(endian);
             Array.Reverse(endian);
             return BitConverter.ToDouble(endian, 0);
         }
@@ -84,6 +76,15 @@ namespace Evmetix.Live.Ink
             this.Read(endian, 0, nbrOfBytes);
             Array.Reverse(endian);
             return endian;
+        }
+
+        /// <summary>
+        /// Fills the whole buffer, or throws EndOfStreamException when the stream ends first.
+        /// </summary>
+        private void ReadExactly(byte[] buffer)
+        {
+            for (int i = 0; i < buffer.Length; i++)
+                buffer[i] = this.ReadByte();
         }
 
         public byte[] ReadBytesSmall(int nbrOfBytes)
