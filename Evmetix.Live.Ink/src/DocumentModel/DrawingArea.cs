@@ -30,7 +30,7 @@ namespace Evmetix.Live.Ink.DocumentModel
                 {
                     _cachedTime = _page.ModifiedTime;
                     InsideRectInkFilter Filter = new InsideRectInkFilter(
-                        new System.Drawing.Rectangle(Position.LeftAsAd, Position.TopAsAd, WidthAsAd, HeightAsAd));
+                        new System.Drawing.Rectangle(Location.LeftAsAu, Location.TopAsAu, WidthAsAu, HeightAsAu));
                     _cachedStrokes = _page.GetStrokes(Filter);
                 }
 

@@ -134,7 +134,7 @@ namespace Evmetix.Live.Ink.DocumentModel
         if (_cachedStrokes == null || _cachedTime != _page.ModifiedTime)
         {
           _cachedTime = _page.ModifiedTime;
-          InkFilter inkFilter = new InsideRectInkFilter(new Rectangle(Location.LeftAsAd, Location.TopAsAd, WidthAsAd, HeightAsAd));
+          InkFilter inkFilter = new InsideRectInkFilter(new Rectangle(Location.LeftAsAu, Location.TopAsAu, WidthAsAu, HeightAsAu));
           _cachedStrokes = _page.GetStrokes(inkFilter);
         }
 
